@@ -1,0 +1,15 @@
+using BusylightSDK;
+
+namespace ViewModels
+{
+    /// <summary>
+    /// Handles a busylightdevice
+    /// </summary>
+    public interface ILightHandler : IHandler
+    {
+        /// <summary>
+        /// Reports the old and new colour as hex strings.
+        /// </summary>
+        event LightChanged LightChangedEvent;
+    }
+}
