@@ -9,7 +9,6 @@ using System.Linq;
 using System.Reflection;
 using System.Resources;
 using ViewModels.Globals;
-using ViewModels.Helpers;
 using ViewModels.Messages;
 using System.Linq.Expressions;
 

@@ -12,7 +12,7 @@ using System.Windows;
 using System.Linq.Expressions;
 using Models.Tree.Abstract;
 using System.Text;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 namespace ViewModels
 {

@@ -1,4 +1,3 @@
-using AutoMapper;
 using CommonDTO;
 using Models;
 using Models.Settings;

@@ -1,4 +1,3 @@
-using BusylightSDK;
 
 namespace ViewModels
 {

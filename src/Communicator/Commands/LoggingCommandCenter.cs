@@ -17,7 +17,7 @@ namespace Communicator.Commands
             _commandCenter = commandCenter;
             // Resolved once at construction, so the service locator must already hold
             // IGlobalPhoneControl.
-            _globalPhoneControl = Microsoft.Practices.ServiceLocation.ServiceLocator.Current.GetInstance<IGlobalPhoneControl>();
+            _globalPhoneControl = CommonServiceLocator.ServiceLocator.Current.GetInstance<IGlobalPhoneControl>();
         }
 
         /// <summary>

@@ -1,4 +1,3 @@
-using ViewModel.Globals.Services;
 using System;
 
 namespace ViewModel.Messenger

@@ -11,7 +11,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Timers;
-using ViewModels.Helpers;
 using Helpers;
 using System.Collections.ObjectModel;
 using System.Diagnostics;
@@ -19,17 +18,14 @@ using ViewModels.Handlers;
 using ViewModels.Messages;
 using ViewModels.Handlers.PhoneIdentifyingStrategy;
 using System.ComponentModel;
-using AutoMapper;
 using System.Threading;
 using System.Net.Http;
 using ViewModels.Interfaces;
 using Helpers.CyrptoService;
 using System.Threading.Tasks;
-using CredentialManagement;
 using System.Security;
 using System.Security.Cryptography;
 using ViewModels.ExtensionMethods;
-using ViewModels.Helpers.Templates;
 using Chat.Services.DTO;
 
 namespace ViewModels.Globals

@@ -1,0 +1,8 @@
+namespace Models
+{
+    public class Company
+    {
+        public int Id { get; set; }
+        public string Name { get; set; }
+    }
+}

@@ -1,0 +1,15 @@
+namespace Models
+{
+    /// <summary>
+    /// The Asterisk queue strategies; the data service sends the names.
+    /// </summary>
+    public enum QueueStrategy
+    {
+        RingAll,
+        LeastRecent,
+        FewestCalls,
+        Random,
+        RoundRobin,
+        Linear
+    }
+}

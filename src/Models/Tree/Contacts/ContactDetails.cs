@@ -1,0 +1,6 @@
+namespace Models.Tree.Contacts
+{
+    public class ContactDetails
+    {
+    }
+}
