@@ -1,0 +1,213 @@
+// Stand-in for the maker's communicator data service and the SMS service behind it (servers not
+// available here): answers from the seed data and keeps in memory what it is given.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using CommonDTO;
+using Communicator.Services.Contracts;
+using Communicator.Services.DTO;
+using Communicator.Services.DTO.RunProgramDTOs;
+using Newtonsoft.Json.Linq;
+
+namespace Stubs
+{
+    public class DataServiceStandIn : ICommunicatorDataService
+    {
+        public class Account
+        {
+            public int EmployeeID { get; set; }
+            public string Username { get; set; }
+            public string Password { get; set; }
+            public List<int> Functions { get; set; } = new List<int>();
+            public JObject Settings { get; set; } = new JObject();
+        }
+
+        public class SentSms
+        {
+            public string From { get; set; }
+            public List<string> To { get; set; }
+            public string Message { get; set; }
+        }
+
+        public class LogEvent
+        {
+            public string Level { get; set; }
+            public string Message { get; set; }
+            public string Exception { get; set; }
+        }
+
+        private readonly object _lock = new object();
+        private List<CompanyDTO> _companies;
+        private List<Account> _accounts;
+        private List<Employee> _employees;
+        private List<LocationDTO> _locations;
+        private List<QueueDTO> _queues;
+        private List<TranslationLine> _translations;
+        private List<Softphone> _softphones;
+        private Dictionary<Type, List<BaseSaveDTO>> _saved;
+        private int _lastID = 1000;
+
+        public DataServiceStandIn(JObject seed)
+        {
+            Load(seed);
+        }
+
+        public List<SentSms> Sms { get; } = new List<SentSms>();
+        public List<LogEvent> LogEvents { get; } = new List<LogEvent>();
+
+        public void Load(JObject seed)
+        {
+            lock (_lock)
+            {
+                _companies = Seed.List<CompanyDTO>(seed, "companies");
+                _accounts = Seed.List<Account>(seed, "accounts");
+                _employees = Seed.List<Employee>(seed, "employees");
+                _locations = Seed.List<LocationDTO>(seed, "locations");
+                _queues = Seed.List<QueueDTO>(seed, "queues");
+                _translations = Seed.List<TranslationLine>(seed, "translations");
+                _softphones = Seed.List<Softphone>(seed, "softphones");
+                _saved = new Dictionary<Type, List<BaseSaveDTO>>
+                {
+                    [typeof(ContactGroupDTO)] = Seed.List<ContactGroupDTO>(seed, "contactGroups").ToList<BaseSaveDTO>(),
+                    [typeof(Contact)] = Seed.List<Contact>(seed, "contacts").ToList<BaseSaveDTO>(),
+                    [typeof(MessageTemplateDTO)] = Seed.List<MessageTemplateDTO>(seed, "messageTemplates").ToList<BaseSaveDTO>(),
+                    [typeof(StateTemplateDTO)] = Seed.List<StateTemplateDTO>(seed, "stateTemplates").ToList<BaseSaveDTO>(),
+                    [typeof(RunProgramDTO)] = Seed.List<RunProgramDTO>(seed, "runPrograms").ToList<BaseSaveDTO>()
+                };
+                Sms.Clear();
+                LogEvents.Clear();
+            }
+        }
+
+        private List<T> Saved<T>() where T : BaseSaveDTO
+        {
+            lock (_lock) return _saved.TryGetValue(typeof(T), out var items) ? items.Cast<T>().ToList() : new List<T>();
+        }
+
+        private Account AccountOf(int employeeID)
+        {
+            lock (_lock) return _accounts.FirstOrDefault(a => a.EmployeeID == employeeID) ?? new Account();
+        }
+
+        private Employee EmployeeOf(int employeeID)
+        {
+            lock (_lock) return _employees.FirstOrDefault(e => e.ID == employeeID);
+        }
+
+        public Employee Login(string username, string password)
+        {
+            Account account;
+            lock (_lock) account = _accounts.FirstOrDefault(a => string.Equals(a.Username, username, StringComparison.OrdinalIgnoreCase) && a.Password == password);
+            return account == null ? null : EmployeeOf(account.EmployeeID);
+        }
+
+        public List<Function> GetFunctions(int employeeID)
+        {
+            return AccountOf(employeeID).Functions.Select(id => new Function { ID = id }).ToList();
+        }
+
+        public List<CompanyDTO> GetCompanies(int employeeID)
+        {
+            var employee = EmployeeOf(employeeID);
+            lock (_lock) return _companies.Where(c => c.ID == employee?.CompanyID).ToList();
+        }
+
+        public SettingGroup GetSettings(int employeeID)
+        {
+            var settings = AccountOf(employeeID).Settings;
+            return new SettingGroup
+            {
+                CompanySettings = settings["CompanySettings"]?.ToString(),
+                EmployeeSettings = settings["EmployeeSettings"]?.ToString()
+            };
+        }
+
+        public List<Employee> GetEmployees(int companyID)
+        {
+            lock (_lock) return _employees.Where(e => e.CompanyID == companyID).ToList();
+        }
+
+        public List<LocationDTO> GetLocations(int companyID)
+        {
+            lock (_lock) return _locations.ToList();
+        }
+
+        public List<ContactGroupDTO> GetContactGroups(int companyID)
+        {
+            var contacts = Saved<Contact>();
+            var groups = Saved<ContactGroupDTO>();
+            groups.ForEach(g => g.Contacts = contacts.Where(c => c.GroupKey == g.GroupKey).ToList());
+            return groups;
+        }
+
+        public List<QueueDTO> GetQueues(int companyID)
+        {
+            lock (_lock) return _queues.ToList();
+        }
+
+        /// <summary>
+        /// The company's templates, of the private ones only the employee's own.
+        /// </summary>
+        public List<MessageTemplateDTO> GetMessageTemplates(int companyID, int employeeID)
+        {
+            return Saved<MessageTemplateDTO>().Where(t => !t.IsPrivate || t.OwnerID == employeeID).ToList();
+        }
+
+        public List<StateTemplateDTO> GetStateTemplates(int companyID, int employeeID)
+        {
+            return Saved<StateTemplateDTO>().Where(t => t.IsGlobal || t.OwnerID == employeeID).ToList();
+        }
+
+        public List<RunProgramDTO> GetRunPrograms(int companyID)
+        {
+            return Saved<RunProgramDTO>();
+        }
+
+        public List<TranslationLine> GetTranslations(string language)
+        {
+            lock (_lock) return _translations.Where(t => t.Language == language).ToList();
+        }
+
+        public Softphone GetSoftphone(string extension)
+        {
+            lock (_lock) return _softphones.FirstOrDefault(s => s.Extension == extension);
+        }
+
+        public bool SetDefaultExtension(int companyID, int employeeID, string extension)
+        {
+            var employee = EmployeeOf(employeeID);
+            if (employee == null) return false;
+            employee.DefaultExtension = extension;
+            return true;
+        }
+
+        /// <summary>
+        /// Stores the DTO, replacing the one with its ID; a new one (ID 0) gets an ID.
+        /// </summary>
+        public BaseSaveDTO SaveDTO(BaseSaveDTO dto)
+        {
+            lock (_lock)
+            {
+                if (!_saved.TryGetValue(dto.GetType(), out var items))
+                {
+                    _saved[dto.GetType()] = items = new List<BaseSaveDTO>();
+                }
+                if (dto.ID == 0) dto.ID = ++_lastID;
+                items.RemoveAll(d => d.ID == dto.ID);
+                items.Add(dto);
+                return dto;
+            }
+        }
+
+        public ResponseDTO SendSms(string from, List<string> to, string message)
+        {
+            lock (_lock) Sms.Add(new SentSms { From = from, To = to, Message = message });
+            return new ResponseDTO { Success = true, Message = "Sent to " + to.Count };
+        }
+
+        public void Log(string level, string message, string exception)
+        {
+            lock (_lock) LogEvents.Add(new LogEvent { Level = level, Message = message, Exception = exception });
+        }
+    }
+}
