@@ -1,4 +1,4 @@
-// Reads the seed data of the stand-ins: stubs/data/seed.json beside Stubs.dll, or the file the
+// Reads the seed data of the stand-ins: data/seed.json beside the program, or the file the
 // environment variable COMMUNICATOR_SEED names.
 using System;
 using System.Collections.Generic;
@@ -14,7 +14,7 @@ namespace Stubs
             string path = Environment.GetEnvironmentVariable("COMMUNICATOR_SEED");
             if (string.IsNullOrEmpty(path))
             {
-                path = Path.Combine(Path.GetDirectoryName(typeof(Seed).Assembly.Location), "data", "seed.json");
+                path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "seed.json");
             }
             return JObject.Parse(File.ReadAllText(path));
         }

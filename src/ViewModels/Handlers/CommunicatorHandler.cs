@@ -1,0 +1,396 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using AsteriskService.Services.Contracts;
+using AsteriskService.Services.Contracts.Callback;
+using AsteriskService.Services.DTO.Events;
+using BackendService.WCF.DataService.Contracts;
+using Chat.Services.Contracts;
+using Chat.Services.Contracts.Callback;
+using Communicator.Services.Contracts;
+using Communicator.Services.Contracts.CallBack;
+using Communicator.Services.DTO;
+using GalaSoft.MvvmLight.Ioc;
+using GalaSoft.MvvmLight.Messaging;
+using Helpers;
+using Models;
+using Models.Enums;
+using Models.Tree.Contacts;
+using Models.Tree.Interfaces;
+using Serilog;
+using ViewModels.Globals;
+using ViewModels.Messages;
+
+namespace ViewModels.Handlers
+{
+    /// <summary>
+    /// Connects to the Asterisk, data and chat services at the addresses in the service path
+    /// files beside the program, and makes the calls of the session through them.
+    /// </summary>
+    public class CommunicatorHandler : ICommunicatorHandler, IChatCallback
+    {
+        private readonly ContextCenter _context;
+        private readonly DataContext _dataContext;
+        private readonly IStatusConnectionHandler _status = new StatusConnectionHandler();
+        private IWCFClient<IAsteriskService, BaseAsteriskCallback> _asteriskClient;
+        private IWCFClient<ICommunicatorDataService, CommunicatorCallback> _dataClient;
+        private IWCFClient<IDuplexChatService, IChatCallback> _chatClient;
+        private ISmsClient _smsClient;
+
+        public CommunicatorHandler(ContextCenter context, DataContext dataContext)
+        {
+            _context = context;
+            _dataContext = dataContext;
+            AsteriskCallbackService.CallEventReceived += OnCallEvent;
+            AsteriskCallbackService.EndEventReceived += OnEndEvent;
+            AsteriskCallbackService.PhoneStateEventReceived += OnPhoneStateEvent;
+        }
+
+        public event ChatServiceChanged ChatServiceChangedEvent;
+        public event EventHandler StateTemplateUpdated;
+
+        public string AsteriskConnectedAddress => _asteriskClient?.Address;
+        public string AsteriskConnectedMachineName => HostOf(AsteriskConnectedAddress);
+        public string CommunicatorConnectedAddress => _dataClient?.Address;
+        public string CommunicatorConnectedMachineName => HostOf(CommunicatorConnectedAddress);
+        public string ChatConnectedAddress => _chatClient?.Address;
+        public string ChatConnectedMachineName => HostOf(ChatConnectedAddress);
+
+        public IChatServiceHandler ChatServiceHandler { get; }
+        public BaseAsteriskCallback AsteriskCallbackService { get; } = new BaseAsteriskCallback();
+        public AsteriskServiceHandler AsteriskServiceHandler { get; set; }
+        public bool LoggedIn { get; set; }
+        public bool StopRefresh { get; set; }
+
+        /// <summary>
+        /// The data service while connected, else null.
+        /// </summary>
+        public ICommunicatorDataService DataService => _dataClient?.Service;
+
+        private int CompanyID => _dataContext.CurrentCompany.Id;
+        private int EmployeeID => _context.GlobalProperty.Employee.ID;
+
+        private static string HostOf(string address)
+        {
+            return Uri.TryCreate(address, UriKind.Absolute, out Uri uri) ? uri.Host : address;
+        }
+
+        #region Connections
+
+        public bool CreateServices(string accessToken, int? companyID)
+        {
+            _status.Start();
+            _asteriskClient = Connect<IAsteriskService, BaseAsteriskCallback>(ServiceTypeEnum.Asterisk, AsteriskCallbackService, _status.OnAsteriskServiceDisconnected);
+            if (_asteriskClient != null)
+            {
+                _status.OnAsteriskServiceConnected(AsteriskConnectedMachineName);
+                _status.OnAsteriskPhoneCallBackConnected(AsteriskConnectedMachineName);
+                AsteriskServiceHandler = new AsteriskServiceHandler(_asteriskClient.Service);
+                if (companyID.HasValue) AsteriskServiceHandler.CompanyID = companyID.Value;
+            }
+            _dataClient = Connect<ICommunicatorDataService, CommunicatorCallback>(ServiceTypeEnum.Communicator, new CommunicatorCallback(), _status.OnCommunicatorServiceDisconnected);
+            if (_dataClient != null)
+            {
+                _status.OnCommunicatorServiceConnected(CommunicatorConnectedMachineName);
+                _context.SettingsHandler.Service = _dataClient;
+                _smsClient = new SmsClient(_dataClient.Service);
+            }
+            _chatClient = Connect<IDuplexChatService, IChatCallback>(ServiceTypeEnum.Chat, this, null);
+            if (_chatClient != null) ChatServiceChangedEvent?.Invoke();
+            return _asteriskClient != null && _dataClient != null && _chatClient != null;
+        }
+
+        /// <summary>
+        /// Tries the addresses of the service in turn and returns the first client that connects,
+        /// or null.
+        /// </summary>
+        private IWCFClient<TService, TCallback> Connect<TService, TCallback>(ServiceTypeEnum type, TCallback callback, Action<string> disconnected)
+        {
+            foreach (string address in GetServicePaths(type))
+            {
+                try
+                {
+                    return new WCFClient<TService, TCallback>(address, callback);
+                }
+                catch (Exception ex)
+                {
+                    Logger.LogError(ex, "Could not connect to " + type + " service at " + address);
+                    disconnected?.Invoke(HostOf(address));
+                }
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// The addresses in the files named after the service beside the program, e.g.
+        /// Asterisk.path, then Asterisk.2.path, in name order.
+        /// </summary>
+        public List<string> GetServicePaths(ServiceTypeEnum type)
+        {
+            return Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, type + "*.path")
+                .OrderBy(f => f)
+                .Select(ReadServicePath)
+                .Where(a => !string.IsNullOrEmpty(a))
+                .ToList();
+        }
+
+        public string ReadServicePath(string fullPath)
+        {
+            return File.Exists(fullPath) ? File.ReadAllText(fullPath).Trim() : null;
+        }
+
+        public void DisconnectServices()
+        {
+            if (_asteriskClient != null)
+            {
+                string machine = AsteriskConnectedMachineName;
+                _asteriskClient.Close();
+                _asteriskClient = null;
+                _status.OnAsteriskPhoneCallBackDisconnected(machine);
+                _status.OnAsteriskServiceDisconnected(machine);
+            }
+            if (_dataClient != null)
+            {
+                string machine = CommunicatorConnectedMachineName;
+                _dataClient.Close();
+                _dataClient = null;
+                _status.OnCommunicatorServiceDisconnected(machine);
+            }
+            _chatClient?.Close();
+            _chatClient = null;
+        }
+
+        /// <summary>
+        /// Unless StopRefresh is set, the context of the current company is loaded again once the
+        /// services are back.
+        /// </summary>
+        public void ReconnectToServices()
+        {
+            var company = _dataContext.CurrentCompany;
+            DisconnectServices();
+            if (CreateServices(null, company?.Id) && !StopRefresh && company != null)
+            {
+                _context.LoadContext(company, true);
+            }
+        }
+
+        #endregion
+
+        #region Session
+
+        /// <summary>
+        /// Logs the user of GlobalProperty in; the functions granted are sent on with
+        /// FunctionLoadFunctionsMessage. Null when the user name or password is wrong.
+        /// </summary>
+        public Employee Login()
+        {
+            var employee = DataService.Login(_context.GlobalProperty.Username, _context.GlobalProperty.Password);
+            LoggedIn = employee != null;
+            if (employee == null) return null;
+
+            _context.GlobalProperty.Employee = employee;
+            _dataContext.Companies = DataService.GetCompanies(employee.ID).Select(c => new Company { Id = c.ID, Name = c.Name }).ToList();
+            Messenger.Default.Send(new FunctionLoadFunctionsMessage { Functions = DataService.GetFunctions(employee.ID) });
+            return employee;
+        }
+
+        public void Start()
+        {
+            Start(_dataContext.CurrentCompany, false);
+        }
+
+        /// <summary>
+        /// Points the phone service at the company once its data is loaded.
+        /// </summary>
+        public void Start(Company company, bool isRefresh)
+        {
+            AsteriskServiceHandler.CompanyID = company.Id;
+            _status.DataHasBeenLoaded();
+        }
+
+        /// <summary>
+        /// Registers a logger whose events go to the data service and makes Logger use it.
+        /// </summary>
+        public void OpenLogStream()
+        {
+            ILogger logger = new LoggerConfiguration().WriteTo.Sink(new DataServiceSink(this)).CreateLogger();
+            if (SimpleIoc.Default.IsRegistered<ILogger>()) SimpleIoc.Default.Unregister<ILogger>();
+            SimpleIoc.Default.Register(() => logger);
+            Logger.CreateLogger();
+        }
+
+        private class DataServiceSink : Serilog.Core.ILogEventSink
+        {
+            private readonly CommunicatorHandler _handler;
+
+            public DataServiceSink(CommunicatorHandler handler)
+            {
+                _handler = handler;
+            }
+
+            public void Emit(Serilog.Events.LogEvent logEvent)
+            {
+                _handler.DataService?.Log(logEvent.Level.ToString(), logEvent.RenderMessage(), logEvent.Exception?.ToString());
+            }
+        }
+
+        public void Dispose()
+        {
+            DisconnectServices();
+        }
+
+        #endregion
+
+        #region Phone events
+
+        private void OnCallEvent(CallEvent callEvent)
+        {
+            var talkItem = new TalkItem
+            {
+                Channel = callEvent.Channel,
+                OtherChannel = callEvent.OtherChannel,
+                Number = callEvent.Number,
+                OtherNumber = callEvent.OtherNumber,
+                OtherName = callEvent.OtherName,
+                CallStatus = callEvent.State == CallState.Speaking ? EnumCallStatus.Speaking : EnumCallStatus.Ringing
+            };
+            UpdatePhones(callEvent.Extension, phone => phone.SetTalkItem(talkItem));
+        }
+
+        private void OnEndEvent(EndEvent endEvent)
+        {
+            UpdatePhones(endEvent.Extension, phone => phone.RemoveTalkItem(endEvent.Channel));
+        }
+
+        private void OnPhoneStateEvent(PhoneStateEvent stateEvent)
+        {
+            UpdatePhones(stateEvent.Extension, phone =>
+            {
+                phone.Dnd = stateEvent.Dnd;
+                phone.Pause = stateEvent.Pause;
+                phone.IsRegistered = stateEvent.IsRegistered;
+            });
+        }
+
+        /// <summary>
+        /// Applies the change to the phones with the extension; an employee whose default phone
+        /// it is takes on its call status.
+        /// </summary>
+        private void UpdatePhones(string extension, Action<PhoneItem> update)
+        {
+            foreach (var employee in _dataContext.Employees)
+            {
+                foreach (var phone in employee.Phones.OfType<PhoneItem>().Where(p => p.Extension == extension))
+                {
+                    update(phone);
+                    if (employee.DefaultExtension == phone) employee.CallStatus = phone.CallStatus;
+                }
+            }
+        }
+
+        #endregion
+
+        #region Data service
+
+        public async Task<bool> SendSMS(string from, string[] to, string message)
+        {
+            var response = await _smsClient.SendSms(from, to.ToList(), message);
+            return response.Success;
+        }
+
+        public void SetDefaultExtension(int companyID, int employeeID, string defaultExtension)
+        {
+            DataService.SetDefaultExtension(companyID, employeeID, defaultExtension);
+        }
+
+        public BaseSaveDTO SaveDTO(BaseSaveDTO dto)
+        {
+            return DataService.SaveDTO(dto);
+        }
+
+        public IList<TranslationLine> GetTranslations(string language)
+        {
+            return DataService.GetTranslations(language);
+        }
+
+        public Softphone GetSoftphoneData(string extension)
+        {
+            return DataService.GetSoftphone(extension);
+        }
+
+        /// <summary>
+        /// Loads the state templates into the data context, then raises StateTemplateUpdated.
+        /// </summary>
+        public Task GetStateTemplates()
+        {
+            return Task.Run(() =>
+            {
+                _dataContext.StateTemplates.Reset(DataService.GetStateTemplates(CompanyID, EmployeeID).Select(t => new StateTemplate(t)));
+                StateTemplateUpdated?.Invoke(this, EventArgs.Empty);
+            });
+        }
+
+        /// <summary>
+        /// Loads the message templates with the employees and locations they are shared with.
+        /// </summary>
+        public Task GetMessageTemplates()
+        {
+            return Task.Run(() =>
+            {
+                _dataContext.MessageTemplates.Reset(DataService.GetMessageTemplates(CompanyID, EmployeeID)
+                    .Select(t => new MessageTemplate(t, EmployeesOf(t.EmployeeIDs), _dataContext.Locations.Where(l => t.LocationIDs.Contains(l.ID)).ToList())));
+                _context.GlobalProperty.RaisePropertyChangedMessageTemplate();
+            });
+        }
+
+        public Task GetRunPrograms()
+        {
+            return Task.Run(() =>
+            {
+                _dataContext.RunPrograms.Reset(DataService.GetRunPrograms(CompanyID).Select(p => new RunProgram(p, EmployeesOf(p.EmployeeIDs))));
+            });
+        }
+
+        private List<Employee> EmployeesOf(List<int> employeeIDs)
+        {
+            return _dataContext.Employees.Where(e => employeeIDs.Contains(e.ID)).Select(e => e.DTO).ToList();
+        }
+
+        #endregion
+
+        #region Not yet through the data service
+
+        public bool SendEmail(string subject, string message, string from, string to) => throw new NotImplementedException();
+        public void StopUpdateThreads() => throw new NotImplementedException();
+        public Task SetCallerHistory(string callerNumber, ITalkItem talkItem, SpeakingEnum callType) => throw new NotImplementedException();
+        public ContactPhone CreatePhoneItem(ContactElement contact, ContactDetails details) => throw new NotImplementedException();
+        public ContactElement CreateContactElement(IGroupNode group, string name) => throw new NotImplementedException();
+        public Task<string> GetDefaultExtensionAsync(int employeeID) => throw new NotImplementedException();
+        public Task<string> GetDefaultMobileAsync(int employeeID) => throw new NotImplementedException();
+        public Task<string> GetDefaultExtensionForRightClickCallAsync(int employeeID) => throw new NotImplementedException();
+        public void RemoveDTO(BaseSaveDTO dto) => throw new NotImplementedException();
+        public void RemoveDTO(List<BaseSaveDTO> dto) => throw new NotImplementedException();
+        public void RemoveCustomContact(object custom) => throw new NotImplementedException();
+        public IList<CallHistoryItem> GetCallHistory(string extension, int take, int skip) => throw new NotImplementedException();
+        public IList<CallHistoryItem> GetLocalCallHistory(string extension, int take, int skip) => throw new NotImplementedException();
+        public IList<Models.EmployeeStateSchedule> GetEmployeeStateSchedules(int employeeID) => throw new NotImplementedException();
+        public void UpdateSpeedDails() => throw new NotImplementedException();
+        public bool SetEmployeeState(int employeeID, int stateID) => throw new NotImplementedException();
+        public void RefreshCustomContacts() => throw new NotImplementedException();
+        public void PostponeState(int stateID, DateTime newEndTime) => throw new NotImplementedException();
+        public void SaveEmployeeStateSchedule(Communicator.Services.DTO.EmployeeStateSchedule employeeStateSchedule) => throw new NotImplementedException();
+        public ContactGroupNode CreateContactGroup(string name, string groupKey, bool isGlobal) => throw new NotImplementedException();
+        public Task GetCustomContacts(Action callback) => throw new NotImplementedException();
+        public Task AddContactToContactGroup(Contact contact) => throw new NotImplementedException();
+        public Task<bool> GetCalendars() => throw new NotImplementedException();
+        public void GetSMSLog() => throw new NotImplementedException();
+        public List<EmployeeStateEntry> GetStateHistory(int employeeID) => throw new NotImplementedException();
+        public List<EmployeeStateEntry> GetStateHistory(int employeeID, DateTime from, DateTime to) => throw new NotImplementedException();
+        public List<EmployeeStateEntry> GetStateHistory(List<int> employeeID, DateTime from, DateTime to) => throw new NotImplementedException();
+        public List<MessageLog> GetMessageLogs() => throw new NotImplementedException();
+
+        #endregion
+    }
+}

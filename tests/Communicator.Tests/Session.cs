@@ -1,0 +1,116 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Communicator.Commands;
+using GalaSoft.MvvmLight.Messaging;
+using Models;
+using Stubs;
+using ViewModel.Messenger;
+using ViewModels;
+using ViewModels.Globals;
+using ViewModels.Messages;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Communicator.Tests
+{
+    /// <summary>
+    /// The program as it runs after Alice's login: started once through ViewModelLocator against
+    /// the stand-ins, and put back to that state by Fresh.
+    /// </summary>
+    public static class Session
+    {
+        public const string Password = "Alice#2026";
+        public static readonly List<int> Progress = new List<int>();
+        public static readonly List<ShowDialogMessage> Dialogs = new List<ShowDialogMessage>();
+        private static readonly Lazy<ViewModelLocator> Started = new Lazy<ViewModelLocator>(Start);
+
+        public static ViewModelLocator Locator => Started.Value;
+        public static GlobalProperty GlobalProperty => Locator.GlobalProperty;
+        public static GlobalPhoneControl PhoneControl => Locator.GlobalPhoneControl;
+        public static IContextCenter Context => GlobalProperty.CurrentContext;
+        public static AsteriskStandIn Pbx => StandInServices.Asterisk;
+        public static DataServiceStandIn Data => StandInServices.Data;
+        public static EmployeeElement Alice => GlobalProperty.SelectedContact;
+
+        private static ViewModelLocator Start()
+        {
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "communicator-tests-" + Guid.NewGuid().ToString("N")));
+            var locator = new ViewModelLocator();
+            Messenger.Default.Register<ContextLoadingProgressMessage>(Progress, m => { lock (Progress) Progress.Add(m.Loaded); });
+            Messenger.Default.Register<ShowDialogMessage>(Dialogs, m => { lock (Dialogs) Dialogs.Add(m); });
+
+            var globalProperty = locator.GlobalProperty;
+            globalProperty.Title = "Communicator";
+            globalProperty.Username = "alice";
+            globalProperty.Password = Password;
+            var communicator = globalProperty.CurrentContext.CommunicatorHandler;
+            Assert.True(communicator.CreateServices(null, null));
+            Assert.NotNull(communicator.Login());
+            var before = globalProperty.CommandCenter;
+            globalProperty.CurrentContext.LoadContext(globalProperty.DataContext.Companies.First(), false);
+            WaitForCommandCenter(globalProperty, before, true);
+            return locator;
+        }
+
+        /// <summary>
+        /// Seed data in the stand-ins, seed settings and functions, context loaded again with
+        /// Alice's desk phone 201 as default.
+        /// </summary>
+        public static void Fresh()
+        {
+            var globalProperty = GlobalProperty;
+            StandInServices.Reset();
+            Context.SettingsHandler.DeleteAllSettings();
+            Locator.FunctionsViewModel.LoadFunctions(Data.GetFunctions(1));
+            var before = globalProperty.CommandCenter;
+            Context.LoadContext(globalProperty.CurrentCompany, true);
+            WaitForCommandCenter(globalProperty, before, true);
+            PhoneControl.IsOnHold = false;
+            lock (Dialogs) Dialogs.Clear();
+        }
+
+        /// <summary>
+        /// Makes Alice's phone with the extension her default, as the settings window does.
+        /// </summary>
+        public static IPhoneItem UsePhone(string extension)
+        {
+            var phone = Phone(extension);
+            var before = GlobalProperty.CommandCenter;
+            GlobalProperty.SetDefaultPhoneItem(phone);
+            WaitForCommandCenter(GlobalProperty, before, !string.IsNullOrEmpty(phone.PhoneModel));
+            return phone;
+        }
+
+        public static PhoneItem Phone(string extension)
+        {
+            return Context.DataContext.PhoneItems.OfType<PhoneItem>().First(p => p.Extension == extension);
+        }
+
+        /// <summary>
+        /// Phone model detection runs in the background; this waits for its result.
+        /// </summary>
+        private static void WaitForCommandCenter(GlobalProperty globalProperty, IPhoneCommandCenter before, bool expectOne)
+        {
+            Assert.True(WaitUntil(() => expectOne ? globalProperty.CommandCenter != null && globalProperty.CommandCenter != before : globalProperty.CommandCenter == null));
+        }
+
+        public static bool WaitUntil(Func<bool> condition)
+        {
+            return SpinWait.SpinUntil(condition, TimeSpan.FromSeconds(10));
+        }
+
+        public static string LastDialog()
+        {
+            lock (Dialogs) return Dialogs.Select(d => d.Header + ": " + d.Message).LastOrDefault();
+        }
+
+        public static List<string> DeskPhoneRequests(string extension)
+        {
+            return StandInServices.DeskPhones.Received.Where(r => r.Extension == extension).Select(r => Uri.UnescapeDataString(r.PathAndQuery)).ToList();
+        }
+    }
+}
