@@ -31,6 +31,16 @@ namespace Stubs
             public string DualCall { get; set; }
         }
 
+        /// <summary>
+        /// A queue member; its position is its place in the queue's list.
+        /// </summary>
+        public class QueueMember
+        {
+            public string Name { get; set; }
+            public string Iface { get; set; }
+            public int Priority { get; set; }
+        }
+
         public class Party
         {
             public string Number { get; set; }
@@ -83,7 +93,7 @@ namespace Stubs
         }
 
         public Dictionary<string, Extension> Extensions { get; private set; }
-        public Dictionary<string, List<QueueMemberDTO>> Queues { get; private set; }
+        public Dictionary<string, List<QueueMember>> Queues { get; private set; }
         public List<Call> Calls { get; } = new List<Call>();
         public List<LoggedAction> Actions { get; } = new List<LoggedAction>();
 
@@ -102,7 +112,7 @@ namespace Stubs
                         IsRegistered = p.IsRegistered
                     }))
                     .ToDictionary(e => e.Number);
-                Queues = Seed.List<QueueDTO>(seed, "queues").ToDictionary(q => q.Name, q => q.Members);
+                Queues = Seed.List<QueueDTO>(seed, "queues").ToDictionary(q => q.Name, q => q.Members.Select(m => new QueueMember { Name = m.Name, Iface = m.Iface }).ToList());
                 Calls.Clear();
                 Actions.Clear();
                 _transfers.Clear();
@@ -159,24 +169,24 @@ namespace Stubs
 
         public bool AddMemberToQueue(int companyID, string queue, string extension, int priority)
         {
-            return AddMember(queue, extension, int.MaxValue);
+            return AddMember(queue, extension, int.MaxValue, priority);
         }
 
         public bool AddMemberToLinearQueue(int companyID, string queue, string extension, int position, string memberName)
         {
-            return AddMember(queue, extension, position - 1, memberName);
+            return AddMember(queue, extension, position - 1, 0, memberName);
         }
 
         /// <summary>
         /// Inserts at index (kept within the list); a number already in the queue is not added.
         /// </summary>
-        private bool AddMember(string queue, string number, int index, string memberName = null)
+        private bool AddMember(string queue, string number, int index, int priority, string memberName = null)
         {
             lock (_lock)
             {
                 if (!Queues.TryGetValue(queue, out var members) || members.Any(m => m.Name == number)) return false;
                 string iface = Extensions.ContainsKey(number) ? "SIP/" + number : "Local/" + number + "@from-queue";
-                members.Insert(Math.Max(0, Math.Min(index, members.Count)), new QueueMemberDTO { Name = memberName ?? number, Iface = iface });
+                members.Insert(Math.Max(0, Math.Min(index, members.Count)), new QueueMember { Name = memberName ?? number, Iface = iface, Priority = priority });
                 return true;
             }
         }

@@ -18,11 +18,16 @@ namespace Communicator.Tests
     /// <summary>
     /// Rules of the first commit that need no service.
     /// </summary>
-    [Collection("Session")]
-    public class RulesTests
+    public class RulesTests : IDisposable
     {
         private readonly GlobalPhoneControl _phoneControl = new GlobalPhoneControl(null);
         private readonly GlobalProperty _globalProperty = new GlobalProperty(null, null, null);
+
+        public void Dispose()
+        {
+            Messenger.Default.Unregister(_phoneControl);
+            _globalProperty.Dispose();
+        }
 
         [Fact]
         public void NumbersAreCleanedAndValidated()
