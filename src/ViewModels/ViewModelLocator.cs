@@ -6,11 +6,13 @@ using System.Runtime.Remoting.Channels.Ipc;
 using Communicator;
 using CommonServiceLocator;
 using GalaSoft.MvvmLight.Ioc;
+using GalaSoft.MvvmLight.Messaging;
 using Helpers;
 using Helpers.CyrptoService;
 using Models;
 using Models.Interfaces;
 using ViewModels.Globals;
+using ViewModels.Messages;
 
 namespace ViewModels
 {
@@ -44,12 +46,22 @@ namespace ViewModels
             Directory.CreateDirectory(Logger.LogPath);
 
             RegisterForOtherPrograms();
+            Messenger.Default.Register<LoadSoftphoneAsyncMessage>(this, OnLoadSoftphoneAsyncMessageReceived);
         }
 
         public GlobalProperty GlobalProperty => SimpleIoc.Default.GetInstance<GlobalProperty>();
         public GlobalPhoneControl GlobalPhoneControl => SimpleIoc.Default.GetInstance<GlobalPhoneControl>();
         public FunctionsViewModel FunctionsViewModel => SimpleIoc.Default.GetInstance<FunctionsViewModel>();
         public AboutWindowViewModel AboutWindowViewModel => SimpleIoc.Default.GetInstance<AboutWindowViewModel>();
+
+        /// <summary>
+        /// Hands the softphone of the extension back to the command center that asked for it.
+        /// </summary>
+        private void OnLoadSoftphoneAsyncMessageReceived(LoadSoftphoneAsyncMessage message)
+        {
+            var account = GlobalProperty.CurrentContext.CommunicatorHandler.GetSoftphoneData(message.Extension);
+            message.SoftphoneViewModel = new SoftphoneViewModel(account);
+        }
 
         private static void RegisterForOtherPrograms()
         {

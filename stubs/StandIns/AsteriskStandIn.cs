@@ -480,7 +480,8 @@ namespace Stubs
 
         /// <summary>
         /// Runs change under the lock, then sends each extension in the calls it returns its
-        /// side: a call event, or an end event for a call without B.
+        /// side: a call event, or an end event for a call without B. A softphone registered for a
+        /// ringing extension rings too.
         /// </summary>
         private T Publish<T>(Func<(T result, Call[] changed)> change)
         {
@@ -520,6 +521,10 @@ namespace Stubs
             {
                 endEvents.ForEach(callback.OnEndEvent);
                 callEvents.ForEach(callback.OnCallEvent);
+            }
+            foreach (var ringing in callEvents.Where(e => e.State == CallState.Ringing))
+            {
+                SipPhone.SipEngine.Line(ringing.Extension)?.Ring(ringing.OtherNumber);
             }
             return result;
         }

@@ -21,6 +21,7 @@ namespace Communicator.Commands
             // model is available, every call command returns false.
             LoadSoftphoneAsyncMessage loadMessage = new LoadSoftphoneAsyncMessage(companyID, extension);
             Messenger.Default.Send<LoadSoftphoneAsyncMessage>(loadMessage);
+            softphoneViewModel = loadMessage.SoftphoneViewModel;
         }
 
         public bool MakeCall(string IpAddress, string Number)
