@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Communicator.Services.DTO;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Messaging;
 using Models.Settings;
@@ -33,6 +34,9 @@ namespace Models
         public ThreadSafeList<MessageTemplate> MessageTemplates { get; } = new ThreadSafeList<MessageTemplate>();
         public ThreadSafeList<StateTemplate> StateTemplates { get; } = new ThreadSafeList<StateTemplate>();
         public ThreadSafeList<RunProgram> RunPrograms { get; } = new ThreadSafeList<RunProgram>();
+        public ThreadSafeList<SpeedDial> SpeedDials { get; } = new ThreadSafeList<SpeedDial>();
+        public ThreadSafeList<CalendarDTO> Calendars { get; } = new ThreadSafeList<CalendarDTO>();
+        public ThreadSafeList<MessageLog> SmsLog { get; } = new ThreadSafeList<MessageLog>();
 
         IEnumerable<EmployeeElement> IDataContext.Employees => Employees;
         IEnumerable<IGroupNode> IDataContext.Groups => Groups;

@@ -56,7 +56,7 @@ namespace ViewModels
             GlobalProperty.CurrentCompany = company;
 
             LoadTree(CommunicatorHandler.DataService, company.Id);
-            Task.WaitAll(CommunicatorHandler.GetMessageTemplates(), CommunicatorHandler.GetStateTemplates(), CommunicatorHandler.GetRunPrograms());
+            Task.WaitAll(CommunicatorHandler.GetCustomContacts(null), CommunicatorHandler.GetMessageTemplates(), CommunicatorHandler.GetStateTemplates(), CommunicatorHandler.GetRunPrograms());
             StaticTranslations.Instance.Load(CommunicatorHandler.GetTranslations(CurrentSettings.EmployeeSetting.Language));
             CommunicatorHandler.Start(company, isRefresh);
 
@@ -66,8 +66,7 @@ namespace ViewModels
         }
 
         /// <summary>
-        /// Employees with their phones under their locations, contact groups with their contacts,
-        /// and the queues with their agents.
+        /// Employees with their phones under their locations, and the queues with their agents.
         /// </summary>
         private void LoadTree(ICommunicatorDataService service, int companyID)
         {
@@ -90,13 +89,6 @@ namespace ViewModels
                 employees.Add(employee);
             }
 
-            var contactGroups = service.GetContactGroups(companyID).Select(dto =>
-            {
-                var group = new ContactGroupNode(DataContext, dto);
-                dto.Contacts.ForEach(c => group.AllMembers.Add(new ContactElement(c)));
-                return group;
-            }).ToList();
-
             var queues = service.GetQueues(companyID).Select(dto => new QueueElement(DataContext, dto)).ToList();
             var queueGroup = new QueueGroup(DataContext, int.MaxValue);
             queues.ForEach(q => queueGroup.AllMembers.Add(q));
@@ -104,7 +96,7 @@ namespace ViewModels
             DataContext.Employees.Reset(employees);
             DataContext.Locations.Reset(locations.Values);
             DataContext.QueueElements.Reset(queues);
-            DataContext.Groups.Reset(locations.Values.Cast<IGroupNode>().Concat(contactGroups).Concat(new[] { queueGroup }));
+            DataContext.Groups.Reset(locations.Values.Cast<IGroupNode>().Concat(new[] { queueGroup }));
         }
 
         /// <summary>

@@ -1,5 +1,6 @@
 // Stand-in for the contract of the maker's communicator data service (a WCF service that is not
 // available here): the operations and DTOs the project calls, and no more.
+using System;
 using System.Collections.Generic;
 using CommonDTO;
 using Communicator.Services.DTO;
@@ -84,6 +85,11 @@ namespace Communicator.Services.DTO
         public string Name { get; set; }
         public string GroupKey { get; set; }
         public int Order { get; set; }
+        /// <summary>
+        /// A group that is not global is seen by its owner only.
+        /// </summary>
+        public bool IsGlobal { get; set; }
+        public int? OwnerID { get; set; }
         public List<Contact> Contacts { get; set; } = new List<Contact>();
     }
 
@@ -128,16 +134,68 @@ namespace Communicator.Services.DTO
         public string Text { get; set; }
     }
 
+    /// <summary>
+    /// A state set on the days given from StartTime to EndTime (UTC), between ActiveFrom and
+    /// ActiveTo.
+    /// </summary>
     public class EmployeeStateSchedule : BaseSaveDTO
     {
+        public int EmployeeID { get; set; }
+        public int StateID { get; set; }
+        public TimeSpan StartTime { get; set; }
+        public TimeSpan EndTime { get; set; }
+        public List<DayOfWeek> Days { get; set; } = new List<DayOfWeek>();
+        public DateTime ActiveFrom { get; set; }
+        public DateTime? ActiveTo { get; set; }
     }
 
+    /// <summary>
+    /// A state an employee was in, from From until To (UTC; none while it lasts).
+    /// </summary>
     public class EmployeeStateEntry
     {
+        public int EmployeeID { get; set; }
+        public int StateID { get; set; }
+        public DateTime From { get; set; }
+        public DateTime? To { get; set; }
     }
 
+    /// <summary>
+    /// An SMS or e-mail that was sent.
+    /// </summary>
     public class MessageLog
     {
+        public string Type { get; set; }
+        public string From { get; set; }
+        public string To { get; set; }
+        public string Subject { get; set; }
+        public string Text { get; set; }
+        public DateTime Time { get; set; }
+    }
+
+    /// <summary>
+    /// A call of an extension with the other party's number, and how it was taken.
+    /// </summary>
+    public class CallHistoryEntry
+    {
+        public string Extension { get; set; }
+        public string Number { get; set; }
+        public string Name { get; set; }
+        public string CallType { get; set; }
+        public DateTime Time { get; set; }
+    }
+
+    public class SpeedDial
+    {
+        public int EmployeeID { get; set; }
+        public string Name { get; set; }
+        public string Number { get; set; }
+    }
+
+    public class CalendarDTO
+    {
+        public int EmployeeID { get; set; }
+        public string Name { get; set; }
     }
 
     /// <summary>
@@ -192,7 +250,10 @@ namespace Communicator.Services.Contracts
         SettingGroup GetSettings(int employeeID);
         List<Employee> GetEmployees(int companyID);
         List<LocationDTO> GetLocations(int companyID);
-        List<ContactGroupDTO> GetContactGroups(int companyID);
+        /// <summary>
+        /// The global groups and the employee's own, each with its contacts.
+        /// </summary>
+        List<ContactGroupDTO> GetContactGroups(int companyID, int employeeID);
         List<QueueDTO> GetQueues(int companyID);
         List<MessageTemplateDTO> GetMessageTemplates(int companyID, int employeeID);
         List<StateTemplateDTO> GetStateTemplates(int companyID, int employeeID);
@@ -201,7 +262,36 @@ namespace Communicator.Services.Contracts
         Softphone GetSoftphone(string extension);
         bool SetDefaultExtension(int companyID, int employeeID, string extension);
         BaseSaveDTO SaveDTO(BaseSaveDTO dto);
+        void RemoveDTO(BaseSaveDTO dto);
         ResponseDTO SendSms(string from, List<string> to, string message);
+        bool SendEmail(string subject, string message, string from, string to);
+        List<MessageLog> GetMessageLogs(int companyID);
         void Log(string level, string message, string exception);
+
+        string GetDefaultExtension(int employeeID);
+        string GetDefaultMobile(int employeeID);
+        string GetDefaultExtensionForRightClickCall(int employeeID);
+        List<SpeedDial> GetSpeedDials(int employeeID);
+        List<CalendarDTO> GetCalendars(int companyID);
+
+        void AddCallHistory(CallHistoryEntry entry);
+        /// <summary>
+        /// Newest first, leaving out skip entries and returning at most take.
+        /// </summary>
+        List<CallHistoryEntry> GetCallHistory(string extension, int take, int skip);
+
+        /// <summary>
+        /// Ends the employee's current state and any schedule of the new state.
+        /// </summary>
+        bool SetEmployeeState(int employeeID, int stateID);
+        /// <summary>
+        /// The current state, if it is stateID, is planned to end at newEndTime.
+        /// </summary>
+        void PostponeState(int employeeID, int stateID, DateTime newEndTime);
+        List<EmployeeStateSchedule> GetEmployeeStateSchedules(int employeeID);
+        /// <summary>
+        /// The entries of the employees; with dates only those that began in the range.
+        /// </summary>
+        List<EmployeeStateEntry> GetStateHistory(List<int> employeeIDs, DateTime? from, DateTime? to);
     }
 }

@@ -20,6 +20,7 @@ namespace Stubs
             public string Password { get; set; }
             public List<int> Functions { get; set; } = new List<int>();
             public JObject Settings { get; set; } = new JObject();
+            public string RightClickExtension { get; set; }
         }
 
         public class SentSms
@@ -44,6 +45,8 @@ namespace Stubs
         private List<QueueDTO> _queues;
         private List<TranslationLine> _translations;
         private List<Softphone> _softphones;
+        private List<SpeedDial> _speedDials;
+        private List<CalendarDTO> _calendars;
         private Dictionary<Type, List<BaseSaveDTO>> _saved;
         private int _lastID = 1000;
 
@@ -54,6 +57,9 @@ namespace Stubs
 
         public List<SentSms> Sms { get; } = new List<SentSms>();
         public List<LogEvent> LogEvents { get; } = new List<LogEvent>();
+        public List<MessageLog> MessageLogs { get; } = new List<MessageLog>();
+        public List<CallHistoryEntry> CallHistory { get; } = new List<CallHistoryEntry>();
+        public List<EmployeeStateEntry> StateHistory { get; } = new List<EmployeeStateEntry>();
 
         public void Load(JObject seed)
         {
@@ -66,16 +72,23 @@ namespace Stubs
                 _queues = Seed.List<QueueDTO>(seed, "queues");
                 _translations = Seed.List<TranslationLine>(seed, "translations");
                 _softphones = Seed.List<Softphone>(seed, "softphones");
+                _speedDials = Seed.List<SpeedDial>(seed, "speedDials");
+                _calendars = Seed.List<CalendarDTO>(seed, "calendars");
                 _saved = new Dictionary<Type, List<BaseSaveDTO>>
                 {
                     [typeof(ContactGroupDTO)] = Seed.List<ContactGroupDTO>(seed, "contactGroups").ToList<BaseSaveDTO>(),
                     [typeof(Contact)] = Seed.List<Contact>(seed, "contacts").ToList<BaseSaveDTO>(),
                     [typeof(MessageTemplateDTO)] = Seed.List<MessageTemplateDTO>(seed, "messageTemplates").ToList<BaseSaveDTO>(),
                     [typeof(StateTemplateDTO)] = Seed.List<StateTemplateDTO>(seed, "stateTemplates").ToList<BaseSaveDTO>(),
-                    [typeof(RunProgramDTO)] = Seed.List<RunProgramDTO>(seed, "runPrograms").ToList<BaseSaveDTO>()
+                    [typeof(RunProgramDTO)] = Seed.List<RunProgramDTO>(seed, "runPrograms").ToList<BaseSaveDTO>(),
+                    [typeof(EmployeeStateSchedule)] = Seed.List<EmployeeStateSchedule>(seed, "stateSchedules").ToList<BaseSaveDTO>()
                 };
                 Sms.Clear();
                 LogEvents.Clear();
+                MessageLogs.Clear();
+                CallHistory.Clear();
+                StateHistory.Clear();
+                StateHistory.AddRange(Seed.List<EmployeeStateEntry>(seed, "stateHistory"));
             }
         }
 
@@ -132,10 +145,10 @@ namespace Stubs
             lock (_lock) return _locations.ToList();
         }
 
-        public List<ContactGroupDTO> GetContactGroups(int companyID)
+        public List<ContactGroupDTO> GetContactGroups(int companyID, int employeeID)
         {
             var contacts = Saved<Contact>();
-            var groups = Saved<ContactGroupDTO>();
+            var groups = Saved<ContactGroupDTO>().Where(g => g.IsGlobal || g.OwnerID == employeeID).ToList();
             groups.ForEach(g => g.Contacts = contacts.Where(c => c.GroupKey == g.GroupKey).ToList());
             return groups;
         }
@@ -199,10 +212,118 @@ namespace Stubs
             }
         }
 
+        public void RemoveDTO(BaseSaveDTO dto)
+        {
+            lock (_lock)
+            {
+                if (_saved.TryGetValue(dto.GetType(), out var items)) items.RemoveAll(d => d.ID == dto.ID);
+            }
+        }
+
         public ResponseDTO SendSms(string from, List<string> to, string message)
         {
-            lock (_lock) Sms.Add(new SentSms { From = from, To = to, Message = message });
+            lock (_lock)
+            {
+                Sms.Add(new SentSms { From = from, To = to, Message = message });
+                MessageLogs.Add(new MessageLog { Type = "SMS", From = from, To = string.Join(",", to), Text = message, Time = DateTime.UtcNow });
+            }
             return new ResponseDTO { Success = true, Message = "Sent to " + to.Count };
+        }
+
+        public bool SendEmail(string subject, string message, string from, string to)
+        {
+            lock (_lock) MessageLogs.Add(new MessageLog { Type = "Email", From = from, To = to, Subject = subject, Text = message, Time = DateTime.UtcNow });
+            return true;
+        }
+
+        public List<MessageLog> GetMessageLogs(int companyID)
+        {
+            lock (_lock) return MessageLogs.ToList();
+        }
+
+        public string GetDefaultExtension(int employeeID)
+        {
+            return EmployeeOf(employeeID)?.DefaultExtension;
+        }
+
+        public string GetDefaultMobile(int employeeID)
+        {
+            return EmployeeOf(employeeID)?.Phones.FirstOrDefault(p => p.IsMobile)?.Mobile;
+        }
+
+        /// <summary>
+        /// The account's own choice, else the default extension.
+        /// </summary>
+        public string GetDefaultExtensionForRightClickCall(int employeeID)
+        {
+            return AccountOf(employeeID).RightClickExtension ?? GetDefaultExtension(employeeID);
+        }
+
+        public List<SpeedDial> GetSpeedDials(int employeeID)
+        {
+            lock (_lock) return _speedDials.Where(d => d.EmployeeID == employeeID).ToList();
+        }
+
+        public List<CalendarDTO> GetCalendars(int companyID)
+        {
+            lock (_lock) return _calendars.ToList();
+        }
+
+        public void AddCallHistory(CallHistoryEntry entry)
+        {
+            lock (_lock) CallHistory.Add(entry);
+        }
+
+        public List<CallHistoryEntry> GetCallHistory(string extension, int take, int skip)
+        {
+            lock (_lock) return Enumerable.Reverse(CallHistory).Where(c => c.Extension == extension).Skip(skip).Take(take).ToList();
+        }
+
+        /// <summary>
+        /// The entry that has not ended; a postponed one ends in the future.
+        /// </summary>
+        private EmployeeStateEntry CurrentState(int employeeID, DateTime now)
+        {
+            return StateHistory.LastOrDefault(e => e.EmployeeID == employeeID && (e.To == null || e.To > now));
+        }
+
+        public bool SetEmployeeState(int employeeID, int stateID)
+        {
+            if (!Saved<StateTemplateDTO>().Any(t => t.ID == stateID)) return false;
+            var now = DateTime.UtcNow;
+            lock (_lock)
+            {
+                var current = CurrentState(employeeID, now);
+                if (current != null) current.To = now;
+                StateHistory.Add(new EmployeeStateEntry { EmployeeID = employeeID, StateID = stateID, From = now });
+                foreach (var schedule in _saved[typeof(EmployeeStateSchedule)].Cast<EmployeeStateSchedule>().Where(s => s.EmployeeID == employeeID && s.StateID == stateID))
+                {
+                    schedule.ActiveTo = now;
+                }
+            }
+            return true;
+        }
+
+        public void PostponeState(int employeeID, int stateID, DateTime newEndTime)
+        {
+            lock (_lock)
+            {
+                var current = CurrentState(employeeID, DateTime.UtcNow);
+                if (current?.StateID == stateID) current.To = newEndTime;
+            }
+        }
+
+        public List<EmployeeStateSchedule> GetEmployeeStateSchedules(int employeeID)
+        {
+            return Saved<EmployeeStateSchedule>().Where(s => s.EmployeeID == employeeID).ToList();
+        }
+
+        public List<EmployeeStateEntry> GetStateHistory(List<int> employeeIDs, DateTime? from, DateTime? to)
+        {
+            lock (_lock)
+            {
+                return StateHistory.Where(e => employeeIDs.Contains(e.EmployeeID) && (from == null || e.From >= from) && (to == null || e.From <= to)).ToList();
+            }
         }
 
         public void Log(string level, string message, string exception)

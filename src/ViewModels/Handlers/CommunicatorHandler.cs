@@ -17,6 +17,7 @@ using GalaSoft.MvvmLight.Messaging;
 using Helpers;
 using Models;
 using Models.Enums;
+using Models.Tree.Abstract;
 using Models.Tree.Contacts;
 using Models.Tree.Interfaces;
 using Serilog;
@@ -38,6 +39,7 @@ namespace ViewModels.Handlers
         private IWCFClient<ICommunicatorDataService, CommunicatorCallback> _dataClient;
         private IWCFClient<IDuplexChatService, IChatCallback> _chatClient;
         private ISmsClient _smsClient;
+        private readonly List<CallHistoryEntry> _localCallHistory = new List<CallHistoryEntry>();
 
         public CommunicatorHandler(ContextCenter context, DataContext dataContext)
         {
@@ -360,36 +362,210 @@ namespace ViewModels.Handlers
 
         #endregion
 
-        #region Not yet through the data service
+        #region Contacts
 
-        public bool SendEmail(string subject, string message, string from, string to) => throw new NotImplementedException();
-        public void StopUpdateThreads() => throw new NotImplementedException();
-        public Task SetCallerHistory(string callerNumber, ITalkItem talkItem, SpeakingEnum callType) => throw new NotImplementedException();
-        public ContactPhone CreatePhoneItem(ContactElement contact, ContactDetails details) => throw new NotImplementedException();
-        public ContactElement CreateContactElement(IGroupNode group, string name) => throw new NotImplementedException();
-        public Task<string> GetDefaultExtensionAsync(int employeeID) => throw new NotImplementedException();
-        public Task<string> GetDefaultMobileAsync(int employeeID) => throw new NotImplementedException();
-        public Task<string> GetDefaultExtensionForRightClickCallAsync(int employeeID) => throw new NotImplementedException();
-        public void RemoveDTO(BaseSaveDTO dto) => throw new NotImplementedException();
-        public void RemoveDTO(List<BaseSaveDTO> dto) => throw new NotImplementedException();
-        public void RemoveCustomContact(object custom) => throw new NotImplementedException();
-        public IList<CallHistoryItem> GetCallHistory(string extension, int take, int skip) => throw new NotImplementedException();
-        public IList<CallHistoryItem> GetLocalCallHistory(string extension, int take, int skip) => throw new NotImplementedException();
-        public IList<Models.EmployeeStateSchedule> GetEmployeeStateSchedules(int employeeID) => throw new NotImplementedException();
-        public void UpdateSpeedDails() => throw new NotImplementedException();
-        public bool SetEmployeeState(int employeeID, int stateID) => throw new NotImplementedException();
-        public void RefreshCustomContacts() => throw new NotImplementedException();
-        public void PostponeState(int stateID, DateTime newEndTime) => throw new NotImplementedException();
-        public void SaveEmployeeStateSchedule(Communicator.Services.DTO.EmployeeStateSchedule employeeStateSchedule) => throw new NotImplementedException();
-        public ContactGroupNode CreateContactGroup(string name, string groupKey, bool isGlobal) => throw new NotImplementedException();
-        public Task GetCustomContacts(Action callback) => throw new NotImplementedException();
-        public Task AddContactToContactGroup(Contact contact) => throw new NotImplementedException();
-        public Task<bool> GetCalendars() => throw new NotImplementedException();
-        public void GetSMSLog() => throw new NotImplementedException();
-        public List<EmployeeStateEntry> GetStateHistory(int employeeID) => throw new NotImplementedException();
-        public List<EmployeeStateEntry> GetStateHistory(int employeeID, DateTime from, DateTime to) => throw new NotImplementedException();
-        public List<EmployeeStateEntry> GetStateHistory(List<int> employeeID, DateTime from, DateTime to) => throw new NotImplementedException();
-        public List<MessageLog> GetMessageLogs() => throw new NotImplementedException();
+        public ContactElement CreateContactElement(IGroupNode group, string name)
+        {
+            var element = new ContactElement((Contact)DataService.SaveDTO(new Contact { GroupKey = group.SettingID, Name = name }));
+            (group as GroupNode)?.AllMembers.Add(element);
+            return element;
+        }
+
+        /// <summary>
+        /// Adds the phone to the contact and stores the contact.
+        /// </summary>
+        public ContactPhone CreatePhoneItem(ContactElement contact, ContactDetails details)
+        {
+            var dto = new PhoneDTO { Name = details.Name, Extension = details.Number, Mobile = details.IsMobile ? details.Number : null, IsMobile = details.IsMobile, IsRegistered = true };
+            contact.DTO.Phones.Add(dto);
+            DataService.SaveDTO(contact.DTO);
+            var phone = new ContactPhone(dto);
+            contact.Phones.Add(phone);
+            return phone;
+        }
+
+        /// <summary>
+        /// Takes a ContactElement or its Contact out of the tree and off the server.
+        /// </summary>
+        public void RemoveCustomContact(object custom)
+        {
+            var contact = (custom as ContactElement)?.DTO ?? (Contact)custom;
+            DataService.RemoveDTO(contact);
+            foreach (var group in _dataContext.Groups.OfType<ContactGroupNode>())
+            {
+                foreach (var element in group.AllMembers.OfType<ContactElement>().Where(e => e.DTO.ID == contact.ID))
+                {
+                    group.AllMembers.Remove(element);
+                }
+            }
+        }
+
+        public ContactGroupNode CreateContactGroup(string name, string groupKey, bool isGlobal)
+        {
+            var dto = (ContactGroupDTO)DataService.SaveDTO(new ContactGroupDTO { Name = name, GroupKey = groupKey, IsGlobal = isGlobal, OwnerID = isGlobal ? (int?)null : EmployeeID });
+            var group = new ContactGroupNode(_dataContext, dto);
+            _dataContext.Groups.Add(group);
+            return group;
+        }
+
+        /// <summary>
+        /// Replaces the contact groups of the tree with those on the server.
+        /// </summary>
+        public Task GetCustomContacts(Action callback)
+        {
+            return Task.Run(() =>
+            {
+                var groups = DataService.GetContactGroups(CompanyID, EmployeeID).Select(dto =>
+                {
+                    var group = new ContactGroupNode(_dataContext, dto);
+                    dto.Contacts.ForEach(c => group.AllMembers.Add(new ContactElement(c)));
+                    return group;
+                }).ToList();
+                _dataContext.Groups.Reset(_dataContext.Groups.Where(g => !(g is ContactGroupNode)).Concat(groups));
+                callback?.Invoke();
+            });
+        }
+
+        public void RefreshCustomContacts()
+        {
+            GetCustomContacts(null).Wait();
+        }
+
+        public Task AddContactToContactGroup(Contact contact)
+        {
+            return Task.Run(() => DataService.SaveDTO(contact));
+        }
+
+        #endregion
+
+        #region Employees and states
+
+        public Task<string> GetDefaultExtensionAsync(int employeeID) => Task.Run(() => DataService.GetDefaultExtension(employeeID));
+        public Task<string> GetDefaultMobileAsync(int employeeID) => Task.Run(() => DataService.GetDefaultMobile(employeeID));
+        public Task<string> GetDefaultExtensionForRightClickCallAsync(int employeeID) => Task.Run(() => DataService.GetDefaultExtensionForRightClickCall(employeeID));
+
+        public void UpdateSpeedDails()
+        {
+            _dataContext.SpeedDials.Reset(DataService.GetSpeedDials(EmployeeID));
+        }
+
+        public Task<bool> GetCalendars()
+        {
+            return Task.Run(() =>
+            {
+                _dataContext.Calendars.Reset(DataService.GetCalendars(CompanyID));
+                return true;
+            });
+        }
+
+        public bool SetEmployeeState(int employeeID, int stateID)
+        {
+            return DataService.SetEmployeeState(employeeID, stateID);
+        }
+
+        public void PostponeState(int stateID, DateTime newEndTime)
+        {
+            DataService.PostponeState(EmployeeID, stateID, newEndTime.ToUniversalTime());
+        }
+
+        public void SaveEmployeeStateSchedule(Communicator.Services.DTO.EmployeeStateSchedule employeeStateSchedule)
+        {
+            DataService.SaveDTO(employeeStateSchedule);
+        }
+
+        /// <summary>
+        /// The schedules with their times and dates in local time.
+        /// </summary>
+        public IList<Models.EmployeeStateSchedule> GetEmployeeStateSchedules(int employeeID)
+        {
+            TimeSpan Local(TimeSpan utc) => (DateTime.UtcNow.Date + utc).ToLocalTime().TimeOfDay;
+            return DataService.GetEmployeeStateSchedules(employeeID).Select(s => new Models.EmployeeStateSchedule
+            {
+                Recurrence = new Recurrence
+                {
+                    LocalStartTime = Local(s.StartTime),
+                    LocalEndTime = Local(s.EndTime),
+                    Monday = s.Days.Contains(DayOfWeek.Monday),
+                    Tuesday = s.Days.Contains(DayOfWeek.Tuesday),
+                    Wednesday = s.Days.Contains(DayOfWeek.Wednesday),
+                    Thursday = s.Days.Contains(DayOfWeek.Thursday),
+                    Friday = s.Days.Contains(DayOfWeek.Friday),
+                    Saturday = s.Days.Contains(DayOfWeek.Saturday),
+                    Sunday = s.Days.Contains(DayOfWeek.Sunday),
+                    LocalActiveFromDate = s.ActiveFrom.ToLocalTime(),
+                    LocalActiveToDate = s.ActiveTo?.ToLocalTime()
+                }
+            }).ToList();
+        }
+
+        public List<EmployeeStateEntry> GetStateHistory(int employeeID) => DataService.GetStateHistory(new List<int> { employeeID }, null, null);
+        public List<EmployeeStateEntry> GetStateHistory(int employeeID, DateTime from, DateTime to) => DataService.GetStateHistory(new List<int> { employeeID }, from, to);
+        public List<EmployeeStateEntry> GetStateHistory(List<int> employeeID, DateTime from, DateTime to) => DataService.GetStateHistory(employeeID, from, to);
+
+        #endregion
+
+        #region Calls and messages
+
+        /// <summary>
+        /// Kept here as well, as the history of this computer.
+        /// </summary>
+        public Task SetCallerHistory(string callerNumber, ITalkItem talkItem, SpeakingEnum callType)
+        {
+            var entry = new CallHistoryEntry { Extension = talkItem.Number, Number = callerNumber, Name = talkItem.OtherName, CallType = callType.ToString(), Time = DateTime.UtcNow };
+            lock (_localCallHistory) _localCallHistory.Add(entry);
+            return Task.Run(() => DataService.AddCallHistory(entry));
+        }
+
+        public IList<CallHistoryItem> GetCallHistory(string extension, int take, int skip)
+        {
+            return DataService.GetCallHistory(extension, take, skip).Select(ToCallHistoryItem).ToList();
+        }
+
+        public IList<CallHistoryItem> GetLocalCallHistory(string extension, int take, int skip)
+        {
+            lock (_localCallHistory)
+            {
+                return Enumerable.Reverse(_localCallHistory).Where(c => c.Extension == extension).Skip(skip).Take(take).Select(ToCallHistoryItem).ToList();
+            }
+        }
+
+        private static CallHistoryItem ToCallHistoryItem(CallHistoryEntry entry)
+        {
+            return new CallHistoryItem { Number = entry.Number, Name = entry.Name, CallType = (SpeakingEnum)Enum.Parse(typeof(SpeakingEnum), entry.CallType), Time = entry.Time.ToLocalTime() };
+        }
+
+        public bool SendEmail(string subject, string message, string from, string to)
+        {
+            return DataService.SendEmail(subject, message, from, to);
+        }
+
+        public List<MessageLog> GetMessageLogs()
+        {
+            return DataService.GetMessageLogs(CompanyID);
+        }
+
+        public void GetSMSLog()
+        {
+            _dataContext.SmsLog.Reset(DataService.GetMessageLogs(CompanyID).Where(m => m.Type == "SMS"));
+        }
+
+        public void RemoveDTO(BaseSaveDTO dto)
+        {
+            DataService.RemoveDTO(dto);
+        }
+
+        public void RemoveDTO(List<BaseSaveDTO> dto)
+        {
+            dto.ForEach(RemoveDTO);
+        }
+
+        /// <summary>
+        /// Stops the refresh of the session: after a reconnect the context is not loaded again.
+        /// </summary>
+        public void StopUpdateThreads()
+        {
+            StopRefresh = true;
+        }
 
         #endregion
     }
