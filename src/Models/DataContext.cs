@@ -64,12 +64,13 @@ namespace Models
 
         /// <summary>
         /// Whether a group member matches SearchText, ignoring case: a contact on the fields whose
-        /// SearchOn flag is set, on all of them when none is. Anything matches an empty text, and
-        /// only contacts match any other.
+        /// SearchOn flag is set, on all of them when none is, and a group when it holds a match.
+        /// Anything matches an empty text.
         /// </summary>
         public bool Matches(object member)
         {
             if (string.IsNullOrEmpty(SearchText)) return true;
+            if (member is IGroupNode group) return group.ContainText();
             if (!(member is IContactNode contact)) return false;
 
             bool all = !(SearchOnName || SearchOnTitle || SearchOnEmail || SearchOnNumber || SearchOnMetaData);

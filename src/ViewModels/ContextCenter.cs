@@ -66,16 +66,21 @@ namespace ViewModels
         }
 
         /// <summary>
-        /// Employees with their phones under their locations, and the queues with their agents.
+        /// Locations holding their sub-locations and employees with their phones, and the queues
+        /// with their agents.
         /// </summary>
         private void LoadTree(ICommunicatorDataService service, int companyID)
         {
             var locationDTOs = service.GetLocations(companyID);
             var locations = new Dictionary<int, CompanyLocationNode>();
-            CompanyLocationNode Location(Communicator.Services.DTO.LocationDTO dto) =>
-                locations.TryGetValue(dto.ID, out var node)
-                    ? node
-                    : locations[dto.ID] = new CompanyLocationNode(DataContext, dto, dto.ParentID.HasValue ? Location(locationDTOs.First(l => l.ID == dto.ParentID)) : null);
+            CompanyLocationNode Location(Communicator.Services.DTO.LocationDTO dto)
+            {
+                if (locations.TryGetValue(dto.ID, out var node)) return node;
+                var parent = dto.ParentID.HasValue ? Location(locationDTOs.First(l => l.ID == dto.ParentID)) : null;
+                node = locations[dto.ID] = new CompanyLocationNode(DataContext, dto, parent);
+                parent?.AllMembers.Add(node);
+                return node;
+            }
             locationDTOs.ForEach(dto => Location(dto));
 
             var employees = new List<EmployeeElement>();

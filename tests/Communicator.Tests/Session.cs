@@ -63,11 +63,16 @@ namespace Communicator.Tests
         public static void Fresh()
         {
             var globalProperty = GlobalProperty;
+            globalProperty.SearchTxt = "";
+            Assert.True(WaitUntil(() => globalProperty.Mode == CommunicatorMode.Normal && globalProperty.CurrentContext.DataContext.SearchText == ""
+                && !(globalProperty.SearchOnName || globalProperty.SearchOnTitle || globalProperty.SearchOnEmail || globalProperty.SearchOnNumber || globalProperty.SearchOnMetaData)));
+            // A flag cleared in search mode schedules one more update of the normal view.
+            Thread.Sleep(30);
             StandInServices.Reset();
             Context.SettingsHandler.DeleteAllSettings();
             Locator.FunctionsViewModel.LoadFunctions(Data.GetFunctions(1));
             var before = globalProperty.CommandCenter;
-            Context.LoadContext(globalProperty.CurrentCompany, true);
+            Context.LoadContext(globalProperty.DataContext.Companies.First(), true);
             WaitForCommandCenter(globalProperty, before, true);
             PhoneControl.IsOnHold = false;
             lock (Dialogs) Dialogs.Clear();
