@@ -1,7 +1,7 @@
 namespace Models
 {
-    // Named only by interfaces that no class of this program implements (chat, watch list, phone
-    // book import, queue windows); they have no members because nothing reads one.
+    // Named by features whose windows and handlers are not part of this code (chat, watch list,
+    // phone book import, queue windows); they have no members because nothing here reads one.
     public class Chat
     {
     }
