@@ -3,6 +3,5 @@ namespace Models
     public class Company
     {
         public int Id { get; set; }
-        public string Name { get; set; }
     }
 }

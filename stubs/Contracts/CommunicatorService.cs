@@ -19,13 +19,11 @@ namespace Communicator.Services.DTO
     public class Function
     {
         public int ID { get; set; }
-        public string Name { get; set; }
     }
 
     public class CompanyDTO
     {
         public int ID { get; set; }
-        public string Name { get; set; }
     }
 
     public class PhoneDTO

@@ -22,19 +22,19 @@ namespace Communicator.Tests
         {
             UsePhone("211");
             Assert.IsType<YeaLinkCommandCenter>(GlobalProperty.CommandCenter);
-            Assert.True(WaitUntil(() => GlobalProperty.ConnectionToPhone));
+            Assert.True(GlobalProperty.ConnectionToPhone);
 
             UsePhone("301");
             Assert.Null(GlobalProperty.CommandCenter);
-            Assert.True(WaitUntil(() => !GlobalProperty.ConnectionToPhone));
+            Assert.False(GlobalProperty.ConnectionToPhone);
 
             UsePhone("201");
             Assert.IsType<LoggingCommandCenter>(GlobalProperty.CommandCenter);
-            Assert.True(WaitUntil(() => GlobalProperty.ConnectionToPhone));
+            Assert.True(GlobalProperty.ConnectionToPhone);
 
             Context.CurrentSettings.CurrentCompany.LockIP = true;
             UsePhone("212");
-            Assert.True(WaitUntil(() => !GlobalProperty.ConnectionToPhone));
+            Assert.False(GlobalProperty.ConnectionToPhone);
         }
 
         [Fact]

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
-using Communicator.Commands;
 using GalaSoft.MvvmLight.Messaging;
 using Models;
 using Stubs;
@@ -50,9 +49,7 @@ namespace Communicator.Tests
             var communicator = globalProperty.CurrentContext.CommunicatorHandler;
             Assert.True(communicator.CreateServices(null, null));
             Assert.NotNull(communicator.Login());
-            var before = globalProperty.CommandCenter;
-            globalProperty.CurrentContext.LoadContext(globalProperty.DataContext.Companies.First(), false);
-            WaitForCommandCenter(globalProperty, before, true);
+            Select(globalProperty, () => globalProperty.CurrentContext.LoadContext(globalProperty.DataContext.Companies.First(), false), true, true);
             return locator;
         }
 
@@ -71,9 +68,7 @@ namespace Communicator.Tests
             StandInServices.Reset();
             Context.SettingsHandler.DeleteAllSettings();
             Locator.FunctionsViewModel.LoadFunctions(Data.GetFunctions(1));
-            var before = globalProperty.CommandCenter;
-            Context.LoadContext(globalProperty.DataContext.Companies.First(), true);
-            WaitForCommandCenter(globalProperty, before, true);
+            Select(globalProperty, () => Context.LoadContext(globalProperty.DataContext.Companies.First(), true), true, true);
             PhoneControl.IsOnHold = false;
             lock (Dialogs) Dialogs.Clear();
         }
@@ -84,9 +79,11 @@ namespace Communicator.Tests
         public static IPhoneItem UsePhone(string extension)
         {
             var phone = Phone(extension);
-            var before = GlobalProperty.CommandCenter;
-            GlobalProperty.SetDefaultPhoneItem(phone);
-            WaitForCommandCenter(GlobalProperty, before, !string.IsNullOrEmpty(phone.PhoneModel));
+            var company = Context.CurrentSettings.CurrentCompany;
+            bool softphone = GlobalProperty.HaveAccess(Functions.Softphone) && company.Softphone.IsActive == true;
+            bool commandCenter = softphone || !string.IsNullOrEmpty(phone.PhoneModel);
+            bool connected = commandCenter && (softphone || !(company.LockIP == true && string.IsNullOrWhiteSpace(company.IP)));
+            Select(GlobalProperty, () => GlobalProperty.SetDefaultPhoneItem(phone), commandCenter, connected);
             return phone;
         }
 
@@ -96,11 +93,17 @@ namespace Communicator.Tests
         }
 
         /// <summary>
-        /// Phone model detection runs in the background; this waits for its result.
+        /// Phone model detection runs in the background and sets the command center, then the
+        /// connection flag: this waits until both show its result, starting the flag from the
+        /// other value so that a result left by an earlier selection does not count.
         /// </summary>
-        private static void WaitForCommandCenter(GlobalProperty globalProperty, IPhoneCommandCenter before, bool expectOne)
+        public static void Select(GlobalProperty globalProperty, Action select, bool commandCenter, bool connected)
         {
-            Assert.True(WaitUntil(() => expectOne ? globalProperty.CommandCenter != null && globalProperty.CommandCenter != before : globalProperty.CommandCenter == null));
+            var before = globalProperty.CommandCenter;
+            globalProperty.ConnectionToPhone = !connected;
+            select();
+            Assert.True(WaitUntil(() => (commandCenter ? globalProperty.CommandCenter != null && globalProperty.CommandCenter != before : globalProperty.CommandCenter == null)
+                && globalProperty.ConnectionToPhone == connected));
         }
 
         public static bool WaitUntil(Func<bool> condition)

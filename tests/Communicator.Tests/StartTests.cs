@@ -72,8 +72,11 @@ namespace Communicator.Tests
             Messenger.Default.Send(new ConnectionStatusMessage { ServiceType = ServiceType.Asterisk, ConnectionStatus = ConnectionStatus.Disconnected });
             Assert.Equal("Disconnected", about.AsteriskServiceConnection);
 
-            about.RefreshConnectionsCommand.Execute(null);
-            Assert.True(WaitUntil(() => about.ReconnectionCompleted && about.RefreshConnectionsCommand.CanExecute(null)));
+            Select(GlobalProperty, () =>
+            {
+                about.RefreshConnectionsCommand.Execute(null);
+                Assert.True(WaitUntil(() => about.ReconnectionCompleted && about.RefreshConnectionsCommand.CanExecute(null)));
+            }, true, true);
             Assert.Equal("localhost", about.AsteriskServiceConnection);
             Assert.Equal(100, Progress.Last());
             Assert.True(PhoneControl.MakeCall("12345678"));

@@ -193,7 +193,7 @@ namespace ViewModels.Handlers
             if (employee == null) return null;
 
             _context.GlobalProperty.Employee = employee;
-            _dataContext.Companies = DataService.GetCompanies(employee.ID).Select(c => new Company { Id = c.ID, Name = c.Name }).ToList();
+            _dataContext.Companies = DataService.GetCompanies(employee.ID).Select(c => new Company { Id = c.ID }).ToList();
             Messenger.Default.Send(new FunctionLoadFunctionsMessage { Functions = DataService.GetFunctions(employee.ID) });
             return employee;
         }
