@@ -59,8 +59,6 @@ namespace Stubs
             public bool KnockOn { get; set; }
             public ConnectionMethod? Route { get; set; }
             public string FromCallerId { get; set; }
-            public string ToCallerId { get; set; }
-            public bool OnHold { get; set; }
 
             public Party Other(Party party) => party == A ? B : A;
             public IEnumerable<Party> Parties => new[] { A, B };
@@ -163,6 +161,30 @@ namespace Stubs
             ChangeState(extension, e => e.IsRegistered = registered);
         }
 
+        /// <summary>
+        /// A softphone's SIP registration: the PBX learns the address of its line.
+        /// </summary>
+        public void SetAddress(string extension, string ip)
+        {
+            ChangeState(extension, e => e.IP = ip);
+        }
+
+        /// <summary>
+        /// The queue's members as the data service lists them.
+        /// </summary>
+        public List<QueueMemberDTO> MembersOf(string queue)
+        {
+            lock (_lock) return Queues.TryGetValue(queue, out var members) ? members.Select(m => new QueueMemberDTO { Name = m.Name, Iface = m.Iface }).ToList() : new List<QueueMemberDTO>();
+        }
+
+        /// <summary>
+        /// Null for an extension the PBX does not know.
+        /// </summary>
+        public bool? IsRegistered(string extension)
+        {
+            lock (_lock) return extension != null && Extensions.TryGetValue(extension, out var state) ? state.IsRegistered : (bool?)null;
+        }
+
         #endregion
 
         #region Queues
@@ -205,19 +227,19 @@ namespace Stubs
 
         public bool MakeKnockOnCall(int companyID, string fromNumber, string toNumber, string fromCallerId, string toCallerId, bool knockOn)
         {
-            return Originate(fromNumber, toNumber, fromCallerId, toCallerId, knockOn, null);
+            return Originate(fromNumber, toNumber, fromCallerId, knockOn, null);
         }
 
         public bool MakeCallRouted(int companyID, string fromNumber, string toNumber, string fromCallerId, string toCallerId, ConnectionMethod route)
         {
-            return route != ConnectionMethod.Off && Originate(fromNumber, toNumber, fromCallerId, toCallerId, false, route);
+            return route != ConnectionMethod.Off && Originate(fromNumber, toNumber, fromCallerId, false, route);
         }
 
         /// <summary>
         /// The caller's side is answered at once and the called side rings. A called extension in
         /// DND, or in a call unless knocking on is allowed, refuses with the service's fault text.
         /// </summary>
-        private bool Originate(string fromNumber, string toNumber, string fromCallerId, string toCallerId, bool knockOn, ConnectionMethod? route)
+        private bool Originate(string fromNumber, string toNumber, string fromCallerId, bool knockOn, ConnectionMethod? route)
         {
             return Publish(() =>
             {
@@ -232,8 +254,7 @@ namespace Stubs
                     B = NewParty(toNumber, false),
                     KnockOn = knockOn,
                     Route = route,
-                    FromCallerId = fromCallerId,
-                    ToCallerId = toCallerId
+                    FromCallerId = fromCallerId
                 };
                 Calls.Add(call);
                 return (true, new[] { call });
@@ -339,7 +360,6 @@ namespace Stubs
                 var owner = findOwner();
                 var original = owner == null ? null : FindCall(owner.Channel);
                 if (original == null || _transfers.ContainsKey(owner.Number)) return (false, new Call[0]);
-                original.OnHold = true;
                 var consultation = new Call { A = NewParty(owner.Number, true), B = NewParty(number, false) };
                 Calls.Add(consultation);
                 _transfers[owner.Number] = new AttendedTransfer { Original = original, Consultation = consultation };
@@ -375,7 +395,6 @@ namespace Stubs
             {
                 if (!_transfers.TryGetValue(extension, out var transfer)) return (false, new Call[0]);
                 _transfers.Remove(extension);
-                transfer.Original.OnHold = false;
                 return (true, End(transfer.Consultation));
             });
         }

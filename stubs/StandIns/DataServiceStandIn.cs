@@ -1,5 +1,6 @@
 // Stand-in for the maker's communicator data service and the SMS service behind it (servers not
-// available here): answers from the seed data and keeps in memory what it is given.
+// available here): answers from the seed data and keeps in memory what it is given. Queue members
+// and phone registration it reads from the PBX stand-in, as the real service reads the PBX.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -38,6 +39,7 @@ namespace Stubs
         }
 
         private readonly object _lock = new object();
+        private readonly AsteriskStandIn _pbx;
         private List<CompanyDTO> _companies;
         private List<Account> _accounts;
         private List<Employee> _employees;
@@ -50,8 +52,9 @@ namespace Stubs
         private Dictionary<Type, List<BaseSaveDTO>> _saved;
         private int _lastID = 1000;
 
-        public DataServiceStandIn(JObject seed)
+        public DataServiceStandIn(JObject seed, AsteriskStandIn pbx)
         {
+            _pbx = pbx;
             Load(seed);
         }
 
@@ -137,7 +140,12 @@ namespace Stubs
 
         public List<Employee> GetEmployees(int companyID)
         {
-            lock (_lock) return _employees.Where(e => e.CompanyID == companyID).ToList();
+            lock (_lock)
+            {
+                var employees = _employees.Where(e => e.CompanyID == companyID).ToList();
+                employees.SelectMany(e => e.Phones).ToList().ForEach(p => p.IsRegistered = _pbx.IsRegistered(p.Extension) ?? p.IsRegistered);
+                return employees;
+            }
         }
 
         public List<LocationDTO> GetLocations(int companyID)
@@ -155,7 +163,11 @@ namespace Stubs
 
         public List<QueueDTO> GetQueues(int companyID)
         {
-            lock (_lock) return _queues.ToList();
+            lock (_lock)
+            {
+                _queues.ForEach(q => q.Members = _pbx.MembersOf(q.Name));
+                return _queues.ToList();
+            }
         }
 
         /// <summary>

@@ -1,9 +1,11 @@
 // Stand-in for the SIP engine the softphone runs on (a phone in software, not available here):
-// it registers the seed softphone accounts and keeps the state of each account's one line. The
-// PBX stand-in rings a registered line when a call rings its extension.
+// it registers the seed softphone accounts and keeps the state of each account's one line, which
+// is on this computer; the registration gives the PBX stand-in that address. The PBX stand-in
+// rings a registered line when a call rings its extension.
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using Communicator.Services.DTO;
 
 namespace SipPhone
@@ -20,12 +22,6 @@ namespace SipPhone
     {
         private readonly object _lock = new object();
 
-        public SipLine(string user)
-        {
-            User = user;
-        }
-
-        public string User { get; }
         public LineState State { get; private set; }
         /// <summary>
         /// The other party of the current call.
@@ -73,8 +69,9 @@ namespace SipPhone
             {
                 throw new InvalidOperationException("Registration of " + user + " at " + server + " was refused.");
             }
-            var line = new SipLine(user);
+            var line = new SipLine();
             lock (Lines) Lines[user] = line;
+            Stubs.StandInServices.Asterisk?.SetAddress(user, IPAddress.Loopback.ToString());
             return line;
         }
 

@@ -25,7 +25,7 @@ namespace Stubs
                 if (Asterisk != null) return;
                 JObject seed = Seed.Load();
                 Asterisk = new AsteriskStandIn(seed);
-                Data = new DataServiceStandIn(seed);
+                Data = new DataServiceStandIn(seed, Asterisk);
                 Chat = new ChatStandIn();
                 DeskPhones = new DeskPhones(Seed.List<SeedEmployee>(seed, "employees").SelectMany(e => e.Phones));
             }
