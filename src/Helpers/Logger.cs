@@ -53,7 +53,7 @@ namespace Helpers
                 {
                     if (string.IsNullOrEmpty(note))
                         note = ex.Message;
-                    LoggerService.Fatal(note, ex);
+                    LoggerService.Fatal(ex, note);
                 }
             }
             catch (Exception)

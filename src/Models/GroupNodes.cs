@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using Communicator.Services.DTO;
 using Models.Tree.Abstract;
 
@@ -46,12 +48,14 @@ namespace Models
     }
 
     /// <summary>
-    /// The agents of one queue.
+    /// The agents of one queue. They are not contacts, so the contact search leaves them all.
     /// </summary>
     public class QueueAgentsGroup : GroupNode
     {
         public QueueAgentsGroup(DataContext dataContext, QueueElement queue) : base(dataContext, queue.Name, queue.Name, 0, null)
         {
         }
+
+        public override IEnumerable<object> Members => AllMembers.ToList();
     }
 }

@@ -213,12 +213,13 @@ namespace ViewModels.Handlers
         }
 
         /// <summary>
-        /// Registers a logger whose events go to the data service and makes Logger use it.
+        /// Registers a logger whose events go to the data service and makes Logger use it, once
+        /// per process: a later login keeps it.
         /// </summary>
         public void OpenLogStream()
         {
+            if (SimpleIoc.Default.IsRegistered<ILogger>()) return;
             ILogger logger = new LoggerConfiguration().WriteTo.Sink(new DataServiceSink(this)).CreateLogger();
-            if (SimpleIoc.Default.IsRegistered<ILogger>()) SimpleIoc.Default.Unregister<ILogger>();
             SimpleIoc.Default.Register(() => logger);
             Logger.CreateLogger();
         }

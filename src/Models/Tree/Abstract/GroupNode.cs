@@ -25,7 +25,7 @@ namespace Models.Tree.Abstract
 
         public ThreadSafeList<object> AllMembers { get; } = new ThreadSafeList<object>();
 
-        public IEnumerable<object> Members => AllMembers.Where(_dataContext.Matches).ToList();
+        public virtual IEnumerable<object> Members => AllMembers.Where(_dataContext.Matches).ToList();
 
         public bool ContainText() => Members.Any();
     }
