@@ -59,6 +59,27 @@ namespace Communicator.Tests
         }
 
         [Fact]
+        public void AReloadShowsTheQueuesAndRegistrationsOfThePbx()
+        {
+            Assert.True(PhoneControl.AddMemberToQueue("Support", "201", 7));
+            Pbx.SetRegistered("213", true);
+            Select(GlobalProperty, () => Context.LoadContext(GlobalProperty.DataContext.Companies.First(), true), true, true);
+
+            Assert.True(Phone("213").IsRegistered);
+            var agent = Queue("Support").QueueAgentsGroup.AllMembers.Cast<QueueAgent>().Single(a => a.Name == "201");
+            Assert.True(PhoneControl.RemoveMemberFromQueue(agent));
+            Assert.Equal(new[] { "203" }, Members("Support"));
+        }
+
+        [Fact]
+        public void TheContactSearchLeavesAQueueAllItsAgents()
+        {
+            GlobalProperty.SearchTxt = "an";
+            Assert.True(WaitUntil(() => Context.DataContext.SearchText == "an"));
+            Assert.Equal(3, new AddToQueueViewModel(Queue("Sales")).MaxQueueMembers);
+        }
+
+        [Fact]
         public void ANumberIsCheckedBeforeItIsAdded()
         {
             bool closed = false;

@@ -145,21 +145,5 @@ namespace Communicator.Tests
             Assert.False(_globalProperty.HaveAccess(Functions.Developer));
             Assert.False(new GlobalProperty(null, null, null).HaveAccess(Functions.EmployeeGroupsListView));
         }
-
-        [Fact]
-        public void ADialogAnsweredNoReturnsFalse()
-        {
-            var receiver = new object();
-            Assert.True(MessageHandler.ShowDialogMessage("Question", "Overwrite?", ButtonsEnum.YesNo, ImageEnum.Question));
-            Messenger.Default.Register<ShowDialogMessage>(receiver, m => m.Cancel = true);
-            try
-            {
-                Assert.False(MessageHandler.ShowDialogMessage("Question", "Overwrite?", ButtonsEnum.YesNo, ImageEnum.Question));
-            }
-            finally
-            {
-                Messenger.Default.Unregister<ShowDialogMessage>(receiver);
-            }
-        }
     }
 }

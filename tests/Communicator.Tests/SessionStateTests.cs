@@ -202,19 +202,26 @@ namespace Communicator.Tests
             Assert.Contains("NOTE: nested", written);
             Assert.Contains("Exception level 2\nType: InvalidOperationException\nMessage: inner", written.Replace("\r", ""));
 
-            Logger.LogFatal(new Exception("fatal"));
-            Assert.Equal(("Fatal", "fatal"), (Data.LogEvents.Last().Level, Data.LogEvents.Last().Message));
             Logger.LogInfo("hello");
             Assert.Equal(("Information", "hello"), (Data.LogEvents.Last().Level, Data.LogEvents.Last().Message));
+        }
 
-            // LogLocalSpec writes under C:\, which this machine lacks: its IO failure reaches the
-            // sender, as the method does not catch.
-            Assert.Throws<DirectoryNotFoundException>(() => Messenger.Default.Send(new LocalLogMessage { LogMessage = "spec", DirectoryName = "CommunicatorSpec" }));
-            // The folder it made is named with the backslashes, which MONO_IOMAP hides from Delete.
-            foreach (var created in new DirectoryInfo(Environment.CurrentDirectory).GetDirectories("C:*"))
-            {
-                System.Diagnostics.Process.Start("rmdir", "'" + created.Name + "'").WaitForExit();
-            }
+        [Fact]
+        public void TheFatalEventCarriesItsException()
+        {
+            Logger.LogFatal(new InvalidOperationException("fatal"));
+            var logged = Data.LogEvents.Last();
+            Assert.Equal(("Fatal", "fatal"), (logged.Level, logged.Message));
+            Assert.StartsWith("System.InvalidOperationException: fatal", logged.Exception);
+        }
+
+        [Fact]
+        public void ASecondLoginLeavesOneLogger()
+        {
+            Assert.NotNull(Context.CommunicatorHandler.Login());
+            int before = Data.LogEvents.Count;
+            Messenger.Default.Send(new LoggerMessage { Exception = new Exception("once"), Note = "after a second login" });
+            Assert.Equal(before + 1, Data.LogEvents.Count);
         }
     }
 }

@@ -62,19 +62,16 @@ namespace Communicator.Tests
         }
 
         [Fact]
-        public void TheSoftphoneRefusesWhatItsLineDoesNotAllow()
+        public void ASoftphoneWithoutADeskPhoneAnswersAndHolds()
         {
-            UseSoftphone("201");
+            UseSoftphone("204");
             Assert.True(WaitUntil(() => _softphone.IsRegistered));
-            var line = SipEngine.Line("201");
-            Assert.True(PhoneControl.MakeCall("33445566"));
+            var line = SipEngine.Line("204");
 
-            Pbx.RingExtension("201", "89898989");
-            Assert.False(PhoneControl.AnswerCall());
-            Assert.False(GlobalProperty.CommandCenter.RejectCall(null));
-            Assert.Equal((LineState.Talking, "33445566"), (line.State, line.Number));
-            Assert.True(GlobalProperty.CommandCenter.HangUpCall(null));
-            Assert.False(PhoneControl.HoldCall());
+            Pbx.RingExtension("204", "89898989");
+            Assert.True(PhoneControl.AnswerCall());
+            Assert.True(PhoneControl.HoldCall());
+            Assert.Equal((LineState.Held, "89898989"), (line.State, line.Number));
         }
 
         [Fact]

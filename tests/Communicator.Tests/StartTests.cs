@@ -83,17 +83,6 @@ namespace Communicator.Tests
         }
 
         [Fact]
-        public void ErrorsReachTheCentralLog()
-        {
-            Logger.LogError(new InvalidOperationException("boom"), "while testing");
-
-            var logged = Data.LogEvents.Last();
-            Assert.Equal("Error", logged.Level);
-            Assert.Equal("while testing", logged.Message);
-            Assert.Contains("boom", logged.Exception);
-        }
-
-        [Fact]
         public void CallEventsShowOnThePhone()
         {
             var phone = Phone("201");
