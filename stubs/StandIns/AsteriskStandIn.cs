@@ -182,7 +182,7 @@ namespace Stubs
         /// </summary>
         public bool? IsRegistered(string extension)
         {
-            lock (_lock) return extension != null && Extensions.TryGetValue(extension, out var state) ? state.IsRegistered : (bool?)null;
+            lock (_lock) return Find(extension)?.IsRegistered;
         }
 
         #endregion
@@ -433,7 +433,8 @@ namespace Stubs
             BaseAsteriskCallback[] callbacks;
             lock (_lock)
             {
-                if (extension == null || !Extensions.TryGetValue(extension, out var state)) return false;
+                var state = Find(extension);
+                if (state == null) return false;
                 change(state);
                 stateEvent = new PhoneStateEvent { Extension = state.Number, Dnd = state.Dnd, Pause = state.Pause, IsRegistered = state.IsRegistered };
                 callbacks = _callbacks.ToArray();
@@ -448,12 +449,12 @@ namespace Stubs
 
         public int GetConnectionMethodToPhone(int companyID, string extension, string ip)
         {
-            lock (_lock) return extension != null && Extensions.TryGetValue(extension, out var state) ? state.ConnectionMethod : -1;
+            lock (_lock) return Find(extension)?.ConnectionMethod ?? -1;
         }
 
         public string GetExtensionIP(int companyID, string extension)
         {
-            lock (_lock) return extension != null && Extensions.TryGetValue(extension, out var state) ? state.IP : null;
+            lock (_lock) return Find(extension)?.IP;
         }
 
         public bool LogActionOverPhone(int companyID, string action, string from, string to, string fromDescription, string toDescription)
@@ -468,6 +469,14 @@ namespace Stubs
         #endregion
 
         #region Call helpers
+
+        /// <summary>
+        /// The state of the extension, or null for one the PBX does not know; under the lock.
+        /// </summary>
+        private Extension Find(string extension)
+        {
+            return extension != null && Extensions.TryGetValue(extension, out var state) ? state : null;
+        }
 
         private Party NewParty(string number, bool answered)
         {
