@@ -46,6 +46,8 @@ namespace Communicator.Tests
             Pbx.RingExtension("211", "33445566");
             Assert.True(PhoneControl.AnswerCall());
             Assert.Equal("/servlet?key=OK", DeskPhoneRequests("211").Single());
+            Assert.True(GlobalProperty.CommandCenter.RejectCall(Pbx.Extensions["211"].IP));
+            Assert.Equal("/servlet?key=CANCEL", DeskPhoneRequests("211").Last());
         }
 
         [Fact]

@@ -89,6 +89,7 @@ namespace Communicator.Tests
             Context.CurrentSettings.EmployeeSetting.AlternativePhoneControl = true;
             UsePhone("201");
             Assert.True(WaitUntil(() => Phone("201").ConnectionMethod == ConnectionMethod.Detect));
+            Assert.False(PhoneControl.StartAttendedTransferCall("202", Phone("201")));
             Pbx.RingExtension("201", Caller);
 
             Assert.True(PhoneControl.StartAttendedTransferCall("202", Phone("201")));
@@ -128,6 +129,12 @@ namespace Communicator.Tests
             Assert.False(PhoneControl.HangUpCall(channel));
             Assert.Equal(before, File.Exists(log) ? new FileInfo(log).Length : 0);
             Assert.False(PhoneControl.HangUpCall(""));
+
+            Context.CurrentSettings.EmployeeSetting.AlternativePhoneControl = true;
+            Pbx.Extensions["301"].ConnectionMethod = (int)ConnectionMethod.Detect;
+            UsePhone("301");
+            Assert.True(WaitUntil(() => Phone("301").ConnectionMethod == ConnectionMethod.Detect));
+            Assert.False(PhoneControl.HangUpCall(channel));
         }
 
         [Fact]

@@ -66,7 +66,7 @@ namespace Communicator.Commands
 
         public bool RejectCall(string ipAddress)
         {
-            return HoldCall(ipAddress);
+            return HangUpCall(ipAddress);
         }
 
         public bool AttendedTransfer(string ipAdress)

@@ -270,9 +270,9 @@ namespace ViewModels.Globals
             if (!IsNumberValid(number)) return false;
             if (GlobalProperty.AlternativePhoneControl)
             {
-                // The guard requires at least one talk item with an OtherChannel. FirstOrDefault()
-                // on an empty list would yield null here.
-                if (GlobalProperty.SelectedContact != null && GlobalProperty.SelectedContact.DefaultExtension != null && GlobalProperty.SelectedContact.DefaultExtension.Name != null && GlobalProperty.SelectedContact.DefaultExtension.TalkItems != null && GlobalProperty.SelectedContact.DefaultExtension.TalkItems.FirstOrDefault().OtherChannel != null && GlobalProperty.CurrentContext != null)
+                // The guard requires at least one talk item with an OtherChannel. Without talk
+                // items FirstOrDefault() yields null, and the method returns false.
+                if (GlobalProperty.SelectedContact != null && GlobalProperty.SelectedContact.DefaultExtension != null && GlobalProperty.SelectedContact.DefaultExtension.Name != null && GlobalProperty.SelectedContact.DefaultExtension.TalkItems != null && GlobalProperty.SelectedContact.DefaultExtension.TalkItems.FirstOrDefault()?.OtherChannel != null && GlobalProperty.CurrentContext != null)
                     switch (GlobalProperty.SelectedContact.DefaultExtension.ConnectionMethod)
                     {
                         case ConnectionMethod.Detect:
@@ -466,7 +466,11 @@ namespace ViewModels.Globals
                         case ConnectionMethod.Detect:
                             // Detect hangs up through the phone by IP, so the channel argument is
                             // only used on the Asterisk paths.
-                            return GlobalProperty.CommandCenter.HangUpCall(GetIpFromSelectedContact(GlobalProperty.SelectedContact.DefaultExtension));
+                            if (GlobalProperty.CommandCenter != null)
+                            {
+                                return GlobalProperty.CommandCenter.HangUpCall(GetIpFromSelectedContact(GlobalProperty.SelectedContact.DefaultExtension));
+                            }
+                            break;
                         case ConnectionMethod.FindMe:
                         case ConnectionMethod.RoundRobin:
                             return AsteriskServiceHandler.HangupCall(channel, GlobalProperty.SelectedContact.DefaultExtension.ConnectionMethod);
