@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using AsteriskService.Services.DTO;
 using Communicator.Commands;
 using Models;
@@ -35,6 +36,10 @@ namespace Communicator.Tests
             Context.CurrentSettings.CurrentCompany.LockIP = true;
             UsePhone("212");
             Assert.False(GlobalProperty.ConnectionToPhone);
+
+            var carol = Context.DataContext.Employees.Single(e => e.Name == "Carol Christensen");
+            GlobalProperty.SelectedContact = carol;
+            Assert.True(carol.isSnomPhone);
         }
 
         [Fact]

@@ -50,6 +50,22 @@ namespace Communicator.Tests
 
             var sms = Data.Sms.Single();
             Assert.Equal(("20112233", "20445566,+4589898989", "Hello from Alice Andersen"), (sms.From, string.Join(",", sms.To), sms.Message));
+
+            // A user east of UTC: the time tag shows the local time.
+            string zone = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", "Asia/Kolkata");
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                string before = DateTime.Now.ToString("dd-MM-yyyy HH:mm");
+                Assert.True(await PhoneControl.SendSMS(new[] { "20445566" }, "20112233", "<%DateTime%>"));
+                Assert.Contains(Data.Sms.Last().Message, new[] { before, DateTime.Now.ToString("dd-MM-yyyy HH:mm") });
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", zone);
+                TimeZoneInfo.ClearCachedData();
+            }
         }
 
         [Fact]

@@ -21,6 +21,11 @@ namespace Communicator.Commands
         }
 
         /// <summary>
+        /// The command center whose successful actions are logged.
+        /// </summary>
+        public IPhoneCommandCenter CommandCenter => _commandCenter;
+
+        /// <summary>
         /// Read on every call so the log always uses the current context's handler.
         /// </summary>
         private AsteriskServiceHandler AsteriskServiceHandler => _globalPhoneControl.GlobalProperty.CurrentContext.CommunicatorHandler.AsteriskServiceHandler;

@@ -97,7 +97,7 @@ namespace ViewModels.Globals
                     {
                         _selectedContact.IsHidden = true;
                         if (CommandCenter != null)
-                        { _selectedContact.isSnomPhone = CommandCenter.GetType() == typeof(SnomCommandCenter); }
+                        { _selectedContact.isSnomPhone = (CommandCenter as LoggingCommandCenter)?.CommandCenter is SnomCommandCenter || CommandCenter is SnomCommandCenter; }
                     }
                     // A null contact clears all three stored values. A non-null contact overwrites
                     // Extension and SMSExtension only when it has them, so earlier values remain
@@ -122,7 +122,7 @@ namespace ViewModels.Globals
 		/// <param name="commandCenter">Commandcenter</param>
 		public void UpdateConnectionMethod() { UpdateConnectionMethod(SelectedContact.DefaultExtension, CommandCenter); }
         /// <summary>
-        /// Only phone is passed on. The identifier keeps the command center it was created with.
+        /// Only phone is passed on. The identifier is made with the current CommandCenter.
         /// </summary>
         public void UpdateConnectionMethod(IPhoneItem phone, IPhoneCommandCenter commandCenter) => PhoneConnectionIdentifier.IdentifyConnectionMethod(phone);
 
@@ -202,6 +202,7 @@ namespace ViewModels.Globals
                 if (_commandCenter != value)
                 {
                     _commandCenter = value;
+                    _phoneConnectionIdentifier = null;
                     // UpdateConnectionMethod() dereferences SelectedContact, so a contact must be
                     // selected whenever this flag is on.
                     if (CurrentContext.CurrentSettings.EmployeeSetting.AlternativePhoneControl.GetValueOrDefault())
@@ -245,8 +246,8 @@ namespace ViewModels.Globals
             {
                 if (_phoneConnectionIdentifier == null)
                 {
-                    // The identifier receives the command center current at first access. Later
-                    // assignments to CommandCenter do not reach this instance.
+                    // The identifier receives the command center current at first access. A new
+                    // CommandCenter drops it, so it is made again with that one.
                     _phoneConnectionIdentifier = new PhoneConnectionIdentifier(CurrentContext, CommandCenter);
                 }
                 return _phoneConnectionIdentifier;
@@ -1137,8 +1138,8 @@ namespace ViewModels.Globals
                     ownNumber = (SelectedContact.DefaultExtension.DDINumbers.FirstOrDefault() != null) ? SelectedContact.DefaultExtension.DDINumbers.FirstOrDefault() : SelectedContact.DefaultExtension.Extension;
                     ownEmail = SelectedContact.DefaultExtension.Email;
                 }
-                // Uses UtcNow, so Date and Time tags in SMS and email texts show UTC.
-                _Text = ReplaceOwnAndDateTags(_Text, ownName, ownNumber, ownEmail, DateTime.UtcNow);
+                // Uses Now, so Date and Time tags in SMS and email texts show the user's local time.
+                _Text = ReplaceOwnAndDateTags(_Text, ownName, ownNumber, ownEmail, DateTime.Now);
                 _Text = ReplaceTagsWithSetVariables(_Text);
                 _Text = ClearAllTags(_Text);
             }
