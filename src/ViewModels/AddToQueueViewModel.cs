@@ -344,8 +344,9 @@ namespace ViewModels
                 }
 
                 bool overwriteMember = false;
-                // The duplicate check compares member names with the phone item's extension.
-                QueueAgent oldQueueAgent = queueElement.QueueAgentsGroup.AllMembers.Cast<QueueAgent>().FirstOrDefault(m => m.Name == PhoneItem.Extension);
+                // The duplicate check compares member names with the number the phone item joins
+                // with: the mobile number of a mobile phone item, the extension of any other.
+                QueueAgent oldQueueAgent = queueElement.QueueAgentsGroup.AllMembers.Cast<QueueAgent>().FirstOrDefault(m => m.Name == phoneNumber);
                 if (oldQueueAgent != null)
                 {
                     var responseMessage = (MessageHandler.ShowDialogMessage("Warning", "The number is already a member of the selected queue. Do you want to overwrite the member?", ViewModel.Messenger.ButtonsEnum.YesNo, ViewModel.Messenger.ImageEnum.Warning));

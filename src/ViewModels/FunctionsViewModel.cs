@@ -266,8 +266,7 @@ namespace ViewModels
         #region HelperMethods
         /// <summary>
         /// Every computed access property that views bind to needs a line here, otherwise the view
-        /// keeps its old value. StateHistoryAccess, BlindTakeCall, CompanySMS and DNDPauseSettings
-        /// are not raised.
+        /// keeps its old value.
         /// </summary>
         private void RaiseProperties()
         {
@@ -286,6 +285,10 @@ namespace ViewModels
             RaisePropertyChanged(() => HandleAllTransfersOnBackendAccess);
             RaisePropertyChanged(() => CallerHistoryAccess);
             RaisePropertyChanged(() => EnableNameLookup);
+            RaisePropertyChanged(() => StateHistoryAccess);
+            RaisePropertyChanged(() => BlindTakeCall);
+            RaisePropertyChanged(() => CompanySMS);
+            RaisePropertyChanged(() => DNDPauseSettings);
         }
 
         private void ChangeCommunicatorToProVersion()

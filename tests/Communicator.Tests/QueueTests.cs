@@ -149,6 +149,10 @@ namespace Communicator.Tests
             dialog.AddToQueuePriority = 3;
             Run(dialog.AddToQueueOkCommand);
             Assert.Equal(3, Pbx.Queues["Support"].Single(m => m.Name == "20112233").Priority);
+            dialog.QueueElement = Queue("Sales");
+            Run(dialog.AddToQueueOkCommand, answerNo: true);
+            Assert.Equal("Warning: The number is already a member of the selected queue. Do you want to overwrite the member?", LastDialog());
+            Assert.Equal(new[] { "202", "20112233" }, Members("Sales"));
 
             var bob = new AddToQueueViewModel(Phone("202")) { QueueElement = Queue("Sales"), Position = 2 };
             Run(bob.AddToQueueOkCommand, answerNo: true);

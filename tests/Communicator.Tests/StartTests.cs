@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Communicator.Commands;
 using Communicator.Services.DTO;
@@ -41,6 +42,11 @@ namespace Communicator.Tests
 
             Assert.NotNull(Context.CommunicatorHandler.Login());
             Assert.Equal("Communicator Pro", GlobalProperty.Title);
+
+            var raised = new List<string>();
+            functions.PropertyChanged += (sender, e) => raised.Add(e.PropertyName);
+            functions.LoadFunctions(Data.GetFunctions(1));
+            Assert.Subset(new HashSet<string>(raised), new HashSet<string> { "StateHistoryAccess", "BlindTakeCall", "CompanySMS", "DNDPauseSettings" });
         }
 
         [Fact]
