@@ -39,8 +39,8 @@ namespace Helpers
             if (recurrence.Saturday) result.Append(localTranslate.Translate("Saturday")).Append(", ");
             if (recurrence.Sunday) result.Append(localTranslate.Translate("Sunday")).Append(", ");
 
-            // Remove comma and space from result
-            result.Remove(result.Length - 2, 2);
+            // Remove the last weekday's comma and space from result
+            if (result.ToString().EndsWith(", ")) result.Remove(result.Length - 2, 2);
 
             result.Append(" - ").Append(localTranslate.Translate("from").ToLower()).Append(" ").Append(recurrence.LocalActiveFromDate.ToString("dd\\/MM-yyyy"));
 

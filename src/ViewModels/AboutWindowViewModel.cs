@@ -159,8 +159,8 @@ namespace ViewModels
                 string address = GlobalProperty.CurrentContext.CommunicatorHandler.AsteriskConnectedAddress;
                 if (!string.IsNullOrWhiteSpace(address))
                 {
-                    string[] version = address.Split(new string[] { "/v" }, StringSplitOptions.None)[1].Split('/');
-                    return version.FirstOrDefault();
+                    string[] version = address.Split(new string[] { "/v" }, StringSplitOptions.None).ElementAtOrDefault(1)?.Split('/');
+                    return version?.FirstOrDefault();
                 }
                 return null;
             }

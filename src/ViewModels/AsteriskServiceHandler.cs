@@ -163,15 +163,11 @@ namespace ViewModels
             return false;
         }
 
-        /// <summary>
-        /// The call is queued on the thread pool and not awaited. Exceptions raised inside the task
-        /// never reach this catch, and the method always returns false whatever the outcome.
-        /// </summary>
         public bool SetCallForward(string extension, string callForwardExtension)
         {
             try
             {
-                Task.Run(() => _asteriskPhoneService.SetCallForward(_companyID, extension, callForwardExtension));
+                return _asteriskPhoneService.SetCallForward(_companyID, extension, callForwardExtension);
             }
             catch (Exception e)
             {
@@ -180,15 +176,11 @@ namespace ViewModels
             return false;
         }
 
-        /// <summary>
-        /// Fire-and-forget, the same as SetCallForward. The return value is always false and does
-        /// not show whether the forward was removed.
-        /// </summary>
         public bool RemoveCallForward(string extension)
         {
             try
             {
-                Task.Run(() => _asteriskPhoneService.RemoveCallForward(_companyID, extension));
+                return _asteriskPhoneService.RemoveCallForward(_companyID, extension);
             }
             catch (Exception e)
             {

@@ -76,10 +76,12 @@ namespace Communicator.Commands
         {
             try
             {
-                Ping ping = new Ping();
-                PingReply reply = ping.Send(ipAdress);
-                if (reply.Status == IPStatus.Success)
-                    return true;
+                using (Ping ping = new Ping())
+                {
+                    PingReply reply = ping.Send(ipAdress);
+                    if (reply.Status == IPStatus.Success)
+                        return true;
+                }
             }
             catch (Exception)
             {
