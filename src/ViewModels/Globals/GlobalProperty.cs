@@ -1299,58 +1299,64 @@ namespace ViewModels.Globals
                     }
                 }
                 // Model detection runs on a thread-pool task. CommandCenter and ConnectionToPhone
-                // are set from that thread, after this method has returned. SelectedContact is
-                // read again when the task runs, which may be after another selection.
+                // are set from that thread, after this method has returned. The tasks run one at a
+                // time, each for the default extension chosen now, and one whose extension is no
+                // longer the default sets nothing.
+                var defaultExtension = SelectedContact.DefaultExtension;
                 var task = new Task(() =>
                 {
-
-                    try
+                    lock (_phoneTypeLock)
                     {
 
-                        string p = SelectedContact.DefaultExtension.PhoneModel;
+                        try
+                        {
+                            if (defaultExtension != SelectedContact?.DefaultExtension) return;
 
-                        if (p == null)
-                        {
-                            ConnectionToPhone = false;
-                            CommandCenter = null;
-                            return;
-                        }
+                            string p = defaultExtension.PhoneModel;
 
-                        // "Yealink" anywhere in the text, case-insensitive, or a trimmed model of
-                        // "T" followed by a digit (for example "T46S" or " t54w") selects Yealink.
-                        // Any other non-empty model gets the Snom controller wrapped in logging.
-                        // An empty model gets none.
-                        if (p.IndexOf("Yealink", StringComparison.OrdinalIgnoreCase) >= 0 || Regex.IsMatch(p.Trim(), "^T\\d", RegexOptions.IgnoreCase))
-                        {
-                            CommandCenter = new YeaLinkCommandCenter();
-                        }
-                        else if (!string.IsNullOrEmpty(p))
-                        {
-                            CommandCenter = new LoggingCommandCenter(new SnomCommandCenter());
-                        }
-                        else
-                        {
-                            CommandCenter = null;
-                        }
-                        if (CommandCenter != null)
-                        {
-                            ConnectionToPhone = true;
-                        }
-                        else
-                        {
-                            ConnectionToPhone = false;
-                        }
+                            if (p == null)
+                            {
+                                ConnectionToPhone = false;
+                                CommandCenter = null;
+                                return;
+                            }
 
-                        // With LockIP on and no IP configured, the connection flag is forced off
-                        // even when a command center was chosen.
-                        if (CurrentContext != null && CurrentContext.CurrentSettings.CurrentCompany.LockIP.GetValueOrDefault() && string.IsNullOrWhiteSpace(CurrentContext.CurrentSettings.CurrentCompany.IP))
-                        {
-                            ConnectionToPhone = false;
+                            // "Yealink" anywhere in the text, case-insensitive, or a trimmed model of
+                            // "T" followed by a digit (for example "T46S" or " t54w") selects Yealink.
+                            // Any other non-empty model gets the Snom controller wrapped in logging.
+                            // An empty model gets none.
+                            if (p.IndexOf("Yealink", StringComparison.OrdinalIgnoreCase) >= 0 || Regex.IsMatch(p.Trim(), "^T\\d", RegexOptions.IgnoreCase))
+                            {
+                                CommandCenter = new YeaLinkCommandCenter();
+                            }
+                            else if (!string.IsNullOrEmpty(p))
+                            {
+                                CommandCenter = new LoggingCommandCenter(new SnomCommandCenter());
+                            }
+                            else
+                            {
+                                CommandCenter = null;
+                            }
+                            if (CommandCenter != null)
+                            {
+                                ConnectionToPhone = true;
+                            }
+                            else
+                            {
+                                ConnectionToPhone = false;
+                            }
+
+                            // With LockIP on and no IP configured, the connection flag is forced off
+                            // even when a command center was chosen.
+                            if (CurrentContext != null && CurrentContext.CurrentSettings.CurrentCompany.LockIP.GetValueOrDefault() && string.IsNullOrWhiteSpace(CurrentContext.CurrentSettings.CurrentCompany.IP))
+                            {
+                                ConnectionToPhone = false;
+                            }
                         }
-                    }
-                    catch (Exception ex)
-                    {
-                        Logger.LogError(ex, "CheckPhoneType() 1. ex");
+                        catch (Exception ex)
+                        {
+                            Logger.LogError(ex, "CheckPhoneType() 1. ex");
+                        }
                     }
 
                 });
@@ -1543,6 +1549,10 @@ namespace ViewModels.Globals
         /// Locks to prevent race conditions with templates.
         /// </summary>
         private object _globalCollectionLock = new object();
+        /// <summary>
+        /// Lets one phone model detection of <see cref="CheckPhoneType"/> run at a time.
+        /// </summary>
+        private object _phoneTypeLock = new object();
 
         
         #endregion
