@@ -126,21 +126,21 @@ namespace ViewModels.Globals
         /// </summary>
         public void UpdateConnectionMethod(IPhoneItem phone, IPhoneCommandCenter commandCenter) => PhoneConnectionIdentifier.IdentifyConnectionMethod(phone);
 
-        private void SaveContactInSettings(EmployeeElement _selectedContact)
+        private void SaveContactInSettings(EmployeeElement selectedContact)
         {
             var currentCompany = CurrentContext.CurrentSettings.CurrentCompany;
             if (currentCompany != null)
             {
-                if (_selectedContact != null)
+                if (selectedContact != null)
                 {
-                    currentCompany.EmployeeID = _selectedContact.DTO.ID;
-                    if (_selectedContact.DefaultExtension != null)
+                    currentCompany.EmployeeID = selectedContact.DTO.ID;
+                    if (selectedContact.DefaultExtension != null)
                     {
-                        currentCompany.Extension = _selectedContact.DefaultExtension.ExtensionInt;
+                        currentCompany.Extension = selectedContact.DefaultExtension.ExtensionInt;
                     }
-                    if (_selectedContact.MobileForSMS != null)
+                    if (selectedContact.MobileForSMS != null)
                     {
-                        currentCompany.SMSExtension = _selectedContact.MobileForSMS.ExtensionInt;
+                        currentCompany.SMSExtension = selectedContact.MobileForSMS.ExtensionInt;
                     }
                 }
                 else
@@ -447,22 +447,18 @@ namespace ViewModels.Globals
 
         private IEnumerable<IGroupNode> GetFilteredSearchGroups()
         {
-            var filteredGroups = CurrentContext.DataContext.Groups.Where(GroupNodeSearchFilterFunc);
-            return filteredGroups;
+            return CurrentContext.DataContext.Groups.Where(GroupNodeSearchFilterFunc);
         }
 
         private bool GroupNodeSearchFilterFunc(IGroupNode groupNode)
         {
-            bool groupNodeFilterResult = true;
             ContactGroupNode group = groupNode as ContactGroupNode;
             // For nodes that are not ContactGroupNode, group is null and both key comparisons are
             // false, so only ContainText decides for them. Phonebook groups are always excluded
             // from search.
-            groupNodeFilterResult =
-                !(group?.DTO.GroupKey == "Switchboard_phonebook")
+            return !(group?.DTO.GroupKey == "Switchboard_phonebook")
                 && !(group?.DTO.GroupKey == "Switchboard_globalphonebook")
                 && groupNode.ContainText();
-            return groupNodeFilterResult;
         }
 
         public IEnumerable<IGroupNode> Elements
@@ -549,13 +545,10 @@ namespace ViewModels.Globals
         {
             get
             {
-                var filter = CurrentContext.DataContext.Groups
+                return CurrentContext.DataContext.Groups
                                 .Where(g =>
-                                        g.Parent == null && !g.IsHidden && g as ConfrenceGroup != null);
-
-                var result = filter.OrderBy(g => g.Order); 
-
-                return result;
+                                        g.Parent == null && !g.IsHidden && g is ConfrenceGroup)
+                                .OrderBy(g => g.Order);
             }
         }
 
@@ -818,7 +811,7 @@ namespace ViewModels.Globals
 
         #endregion PHONE ITEMS
 
-        #region XWEBSTORE
+        #region WEBSTORE
 
         public String Title
         {
@@ -1283,10 +1276,8 @@ namespace ViewModels.Globals
             try
             {
                 if (SelectedContact == null) return;  //Es ist kein contact selected
-                if ((SelectedContact.DefaultExtension) == null) return;  //es ist kein default extension beim contact selected
-                var extension = SelectedContact.DefaultExtension.Extension;
+                if (SelectedContact.DefaultExtension == null) return;  //es ist kein default extension beim contact selected
                 if (CurrentCompany == null) return;
-                var companyID = CurrentCompany.Id;
                 // The softphone path is synchronous and returns before any model detection, so an
                 // active softphone overrides the phone model.
                 if (HaveAccess(Functions.Softphone))
@@ -1312,9 +1303,9 @@ namespace ViewModels.Globals
                         {
                             if (defaultExtension != SelectedContact?.DefaultExtension) return;
 
-                            string p = defaultExtension.PhoneModel;
+                            string phoneModel = defaultExtension.PhoneModel;
 
-                            if (p == null)
+                            if (phoneModel == null)
                             {
                                 ConnectionToPhone = false;
                                 CommandCenter = null;
@@ -1325,11 +1316,11 @@ namespace ViewModels.Globals
                             // "T" followed by a digit (for example "T46S" or " t54w") selects Yealink.
                             // Any other non-empty model gets the Snom controller wrapped in logging.
                             // An empty model gets none.
-                            if (p.IndexOf("Yealink", StringComparison.OrdinalIgnoreCase) >= 0 || Regex.IsMatch(p.Trim(), "^T\\d", RegexOptions.IgnoreCase))
+                            if (phoneModel.IndexOf("Yealink", StringComparison.OrdinalIgnoreCase) >= 0 || Regex.IsMatch(phoneModel.Trim(), "^T\\d", RegexOptions.IgnoreCase))
                             {
                                 CommandCenter = new YeaLinkCommandCenter();
                             }
-                            else if (!string.IsNullOrEmpty(p))
+                            else if (!string.IsNullOrEmpty(phoneModel))
                             {
                                 CommandCenter = new LoggingCommandCenter(new SnomCommandCenter());
                             }
@@ -1449,7 +1440,7 @@ namespace ViewModels.Globals
 
             try
             {
-                var attributes = (EnumValue.GetType().GetField(EnumValue.ToString())).GetCustomAttributes(typeof(DescriptionAttribute), false);
+                var attributes = EnumValue.GetType().GetField(EnumValue.ToString()).GetCustomAttributes(typeof(DescriptionAttribute), false);
                 // Returns null for a null value, a non-enum type, a value not defined in the enum,
                 // or a member without a DescriptionAttribute. The exception from First() is
                 // swallowed.
@@ -1723,14 +1714,12 @@ namespace ViewModels.Globals
 
         public async Task<IHttpRequestResult> RunConfiguredWebRequestAsync(WebRequestInfo wri)
 		{
-			var result = await _httpCommunicator.RequestCoreAsync(wri.Method.ToHttpMethod(), wri.Url, headers: wri.Header, content: wri.Body, promotesCanceledToTimeout: TimeSpan.FromSeconds(15));
-			return result;
+			return await _httpCommunicator.RequestCoreAsync(wri.Method.ToHttpMethod(), wri.Url, headers: wri.Header, content: wri.Body, promotesCanceledToTimeout: TimeSpan.FromSeconds(15));
 		}
 
 		public async Task<IHttpRequestResult<TResult>> RunConfiguredWebRequestAsync<TResult>(WebRequestInfo wri)
 		{
-			var result = await _httpCommunicator.RequestCoreAsync<TResult>(wri.Method.ToHttpMethod(), wri.Url, headers: wri.Header, content: wri.Body, promotesCanceledToTimeout: TimeSpan.FromSeconds(15));
-			return result;
+			return await _httpCommunicator.RequestCoreAsync<TResult>(wri.Method.ToHttpMethod(), wri.Url, headers: wri.Header, content: wri.Body, promotesCanceledToTimeout: TimeSpan.FromSeconds(15));
 		}
 
 
@@ -1766,7 +1755,7 @@ namespace ViewModels.Globals
                 RaisePropertyChanged(() => Elements);
             if (SelectedContact != null)
             {
-                (SelectedContact).RaiseCallStatus();
+                SelectedContact.RaiseCallStatus();
                 RaisePropertyChanged(() => SelectedContact);
                 SelectedContact.RaiseSelectedContact();
             }
