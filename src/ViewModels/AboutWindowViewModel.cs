@@ -70,9 +70,8 @@ namespace ViewModels
         {
             get
             {
-                string WlCompany = GlobalProperty.WlCompany;
                 // The year is taken at read time, not fixed at build time.
-                return $"Copyright {WlCompany} © {DateTime.Now.Year}";
+                return $"Copyright {GlobalProperty.WlCompany} © {DateTime.Now.Year}";
             }
         }
 

@@ -263,7 +263,7 @@ namespace ViewModels
                 QueueAgent oldQueueAgent = QueueElement.Members.Cast<QueueAgentsGroup>().First().AllMembers.ToList().Cast<QueueAgent>().FirstOrDefault(q => q.Name == addNumberToQueue);
                 if (oldQueueAgent != null)
                 {
-                    var responseMessage = (MessageHandler.ShowDialogMessage("Warning", "The number is already a member of the selected queue. Do you want to overwrite the member?", ViewModel.Messenger.ButtonsEnum.YesNo, ViewModel.Messenger.ImageEnum.Warning));
+                    var responseMessage = MessageHandler.ShowDialogMessage("Warning", "The number is already a member of the selected queue. Do you want to overwrite the member?", ViewModel.Messenger.ButtonsEnum.YesNo, ViewModel.Messenger.ImageEnum.Warning);
 
                     if (!responseMessage)
                     {
@@ -279,7 +279,7 @@ namespace ViewModels
                     var builder = new StringBuilder();
                     builder.Append(addNumberToQueue).AppendLine(StaticTranslations.Instance.Translate(" is a queue."));                    
                     builder.AppendLine(StaticTranslations.Instance.Translate("Are you sure, that you want to add a queue as a member of another queue?"));
-                    var responseMessage = (MessageHandler.ShowDialogMessage("Warning", builder.ToString(), ViewModel.Messenger.ButtonsEnum.YesNo, ViewModel.Messenger.ImageEnum.Warning));
+                    var responseMessage = MessageHandler.ShowDialogMessage("Warning", builder.ToString(), ViewModel.Messenger.ButtonsEnum.YesNo, ViewModel.Messenger.ImageEnum.Warning);
 
                     if (!responseMessage)
                     {
@@ -349,7 +349,7 @@ namespace ViewModels
                 QueueAgent oldQueueAgent = queueElement.QueueAgentsGroup.AllMembers.Cast<QueueAgent>().FirstOrDefault(m => m.Name == phoneNumber);
                 if (oldQueueAgent != null)
                 {
-                    var responseMessage = (MessageHandler.ShowDialogMessage("Warning", "The number is already a member of the selected queue. Do you want to overwrite the member?", ViewModel.Messenger.ButtonsEnum.YesNo, ViewModel.Messenger.ImageEnum.Warning));
+                    var responseMessage = MessageHandler.ShowDialogMessage("Warning", "The number is already a member of the selected queue. Do you want to overwrite the member?", ViewModel.Messenger.ButtonsEnum.YesNo, ViewModel.Messenger.ImageEnum.Warning);
 
                     if (!responseMessage)
                     {

@@ -242,8 +242,7 @@ namespace ViewModels
                 // from the server never becomes an enum value.
                 if (Functions.IsDefined(typeof(Functions), function.ID))
                 {
-                    var temp = (Functions)function.ID;
-                    GlobalProperty.CurrentFunctions.Add(temp);
+                    GlobalProperty.CurrentFunctions.Add((Functions)function.ID);
                 }
             }
             GlobalProperty.CurrentContext.DataContext.LoginProgress = 90;

@@ -122,8 +122,7 @@ namespace ViewModels.Globals
         {
             if (phone == null) return false;
 
-            string number = phone.ExtensionMobile;
-            return MakeCall(number);
+            return MakeCall(phone.ExtensionMobile);
         }
         public bool MakeCall(string number)
         {
@@ -145,7 +144,7 @@ namespace ViewModels.Globals
                 // it calls Single() on the talk items.
                 if (defaultextension.TalkItems.Count() == 1 && (GlobalProperty.AlternativePhoneControl || GlobalProperty.HandleAllTransfersOnBackend))
                 {
-                    /// perform transfer procedure instead
+                    // perform transfer procedure instead
                     return StartAttendedTransferCall(number, defaultextension);
                 }
                 else
@@ -235,7 +234,7 @@ namespace ViewModels.Globals
                 }
                 else
                 {
-                    MessageHandler.ShowExplamationMessage(GlobalProperty.Title, string.Format("Cannot call from an offline phone"));
+                    MessageHandler.ShowExplamationMessage(GlobalProperty.Title, "Cannot call from an offline phone");
                 }
             }
             return false;
